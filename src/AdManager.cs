@@ -20,10 +20,19 @@ public class AdManager : MonoBehaviour
 
     void Awake()
     {
+        Instance = this;
     }
 
     void Start()
     {
+        InitiateIronSourceCallbakcs();
+        IronSource.Agent.loadInterstitial();
+        if (!SC_SaveManager.saveContainer.b_noads)
+        {
+            Invoke("DelayeLoadBanner", adMenuDelay);
+            Invoke("DelayeShowBanner", adMenuDelay);
+        }
+        AdActionManager.Instance.startAd += PlayAd;
     }
 
     private void Update()

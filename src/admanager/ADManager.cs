@@ -18,7 +18,8 @@ public class AdActionManager : MonoBehaviour
 
     void Start()
     {
-        
+        AdManager.Instance.AdOverEvent += Success;
+        AdManager.Instance.AdCancelEvent += Failure;
     }
 
     /// <summary>

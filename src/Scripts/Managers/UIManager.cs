@@ -441,7 +441,7 @@ public class UIManager : MonoBehaviour
 
     public void OnclickShowPrivacySettings()
     {
-        Ketchapp.KetchappPromo.ShowGDPR();
+        Ketchapp.KetchappPromo.KetchappPromotion.ShowGDPR();
     }
 
     IEnumerator ChronoDoubleCoin(float _duration)
