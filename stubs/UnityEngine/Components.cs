@@ -82,7 +82,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        Vector3[] m_positions = new Vector3[0];
+        Vector3[] m_positions = new Vector3[2];
         public AnimationCurve widthCurve = new AnimationCurve();
         public float widthMultiplier = 1f;
         public LineTextureMode textureMode;
