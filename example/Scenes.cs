@@ -217,44 +217,45 @@ namespace Example
 
         static void RingPattern(Transform tier, GripSettings settings, Material grip)
         {
-            var pattern = Pattern(tier, "Pattern_Ring", settings, grip, new Vector3(0, 32, 20), new Vector3(0, 32, 75));
-            var ring = Go("Ring", pattern.transform, new Vector3(0, 14, 45));
+            var pattern = Pattern(tier, "Pattern_Ring", settings, grip, new Vector3(0, 32, 20), new Vector3(0, 32, 65));
+            var ring = Go("Ring", pattern.transform, new Vector3(0, 25, 42));
             ring.AddComponent<Animator>();
             Mesh(ring);
             var trigger = Go("Trigger", ring.transform);
-            Box<SphereCollider>(trigger, new Vector3(3, 0, 0), true);
+            Box<SphereCollider>(trigger, new Vector3(9, 0, 0), true);
             Add<Ring>(ring, "collider", trigger.AddComponent<Trigger>(), "ringSpeed", 45f, "speedDuration", 0.6f);
         }
 
         static void ObstaclePattern(Transform tier, GripSettings settings, Material grip)
         {
-            var pattern = Pattern(tier, "Pattern_Obstacle", settings, grip, new Vector3(0, 32, 20), new Vector3(0, 32, 70));
-            var obstacle = Go("Obstacle", pattern.transform, new Vector3(0, 10, 45), layer: "Environement");
+            var pattern = Pattern(tier, "Pattern_Obstacle", settings, grip, new Vector3(0, 32, 20), new Vector3(0, 32, 65));
+            var obstacle = Go("Obstacle", pattern.transform, new Vector3(0, 26, 42), layer: "Environement");
+            obstacle.transform.localRotation = Quaternion.Euler(-90, 0, 0);
             obstacle.AddComponent<Animator>();
-            Box<BoxCollider>(obstacle, new Vector3(8, 4, 2), true);
+            Box<BoxCollider>(obstacle, new Vector3(8, 8, 2), true);
             Add<Obstacle>(obstacle, "visualObstacles", new[] { "Bumper_A", "Bumper_B" }.Select(n => { var v = Go(n, obstacle.transform); Mesh(v); return v; }).ToList());
-            var longObstacle = Go("ObstacleLong", pattern.transform, new Vector3(0, -6, 45));
+            var longObstacle = Go("ObstacleLong", pattern.transform, new Vector3(0, -2, 42));
             Box<BoxCollider>(longObstacle, new Vector3(8, 2, 30), true);
             longObstacle.AddComponent<ObstacleLong>();
         }
 
         static void LoopingPattern(Transform tier, GripSettings settings, Material grip)
         {
-            var pattern = Pattern(tier, "Pattern_Looping", settings, grip, new Vector3(0, 32, 15), new Vector3(0, 32, 75));
-            var looping = Go("Looping", pattern.transform, new Vector3(0, 15, 45));
+            var pattern = Pattern(tier, "Pattern_Looping", settings, grip, new Vector3(0, 32, 20), new Vector3(0, 32, 65));
+            var looping = Go("Looping", pattern.transform, new Vector3(0, 25, 42));
             var animator = looping.AddComponent<Animator>();
             animator.Tie("looping", Clip("Looping", 1.2f, new AnimationEvent { time = 1f, functionName = "detachPlayer" }));
-            Box<BoxCollider>(looping, new Vector3(10, 10, 4), true);
+            Box<BoxCollider>(looping, new Vector3(10, 24, 4), true);
             Add<loopingManager>(looping, "TargetFollow", Go("Center", looping.transform, new Vector3(0, 5, 0)).transform,
                 "DetachSpeedForward", 30f, "DetachSpeedUp", 20f, "curveType", loopingManager.CurveType.Looping);
         }
 
         static void PortalPattern(Transform tier, GripSettings settings, Material grip)
         {
-            var pattern = Pattern(tier, "Pattern_Portal", settings, grip, new Vector3(0, 32, 20), new Vector3(0, 32, 80));
-            var portal = Go("Portal", pattern.transform, new Vector3(0, 12, 42));
-            Box<BoxCollider>(portal, new Vector3(10, 10, 2), true);
-            Add<portalManager>(portal, "portalOut", Go("PortalOut", pattern.transform, new Vector3(0, 24, 60)), "smokeEffect", portal.AddComponent<ParticleSystem>());
+            var pattern = Pattern(tier, "Pattern_Portal", settings, grip, new Vector3(0, 32, 20), new Vector3(0, 32, 65));
+            var portal = Go("Portal", pattern.transform, new Vector3(0, 25, 40));
+            Box<BoxCollider>(portal, new Vector3(10, 24, 2), true);
+            Add<portalManager>(portal, "portalOut", Go("PortalOut", pattern.transform, new Vector3(0, 30, 55)), "smokeEffect", portal.AddComponent<ParticleSystem>());
         }
 
         static MovingCoins CoinCircle(Transform prefabs, GameObject coin)

@@ -7,15 +7,24 @@ namespace Game.Tests
         [Fact]
         public void Start_ShowsLevelCoinsAndWheelCountFromTheSave()
         {
-            Save.i_levels = 3;
-            Save.i_Coins = 1500;
-            SC_SaveManager.Save();
-            Restart();
+            RestartWith(s => { s.i_levels = 3; s.i_Coins = 1500; });
 
             string screen = Game.Show();
             Assert.Contains("RaceText=关卡 3", screen);
             Assert.Contains("CoinsCount=1.5K", screen);
             Assert.Contains("Text=3/4", screen);
+            Assert.Contains("[PlayButton]", screen);
+        }
+
+        [Theory]
+        [InlineData(999, "999")]
+        [InlineData(12345, "12.35K")]
+        [InlineData(123456, "123.5K")]
+        [InlineData(2500000, "2.5M")]
+        public void CoinsHud_FormatsThousandsAndMillions(int coins, string shown)
+        {
+            UIManager.Instance.UpdateCoinsHud(coins);
+            Assert.Contains("CoinsCount=" + shown, Game.Show());
         }
     }
 }

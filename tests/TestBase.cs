@@ -18,23 +18,70 @@ namespace Game.Tests
 
         protected TestBase()
         {
-            ClearSave();
-            Game = new Session(DataPath, _ => { });
-            Game.Wait(1f);
+            Restart();
         }
 
-        /// <summary>Quits and starts again on the same save, as a new process would.</summary>
+        /// <summary>Starts the game again on the same save, as a new process would.</summary>
         protected void Restart()
         {
-            ClearSave();
+            typeof(SC_SaveManager).GetField("_saveContainer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Game = new Session(DataPath, _ => { });
             Game.Wait(1f);
         }
 
-        static void ClearSave() =>
-            typeof(SC_SaveManager).GetField("_saveContainer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        /// <summary>Writes the save as a test sets it, then restarts on it.</summary>
+        protected void RestartWith(Action<SC_SaveManager.SaveContainer> change)
+        {
+            change(Save);
+            SC_SaveManager.Save();
+            Restart();
+        }
 
         protected static SC_SaveManager.SaveContainer Save => SC_SaveManager.saveContainer;
+        protected static MainCharacter Player => MainCharacter.Instance;
+        protected static float EndZ => EndLevel.Instance.transform.position.z;
+
+        protected static string Mode() =>
+            ((Delegate)typeof(MainCharacter).GetField("DoAction", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Player)).Method.Name.Replace("DoAction", "");
+
+        protected bool WaitFor(Func<bool> condition, float seconds = 30f)
+        {
+            for (int i = 0; i < seconds * 60; i++)
+            {
+                if (condition()) return true;
+                Game.Frame();
+            }
+            return condition();
+        }
+
+        /// <summary>Play, then the tutorial's tap once the first jump has paused the game.</summary>
+        protected void StartRace()
+        {
+            Assert.True(Game.Click("PlayButton"));
+            Assert.True(WaitFor(() => UIManager.Instance.TutorialRunning, 5));
+            Game.Press();
+            Game.Release();
+        }
+
+        protected static void Teleport(Vector3 position)
+        {
+            Player.transform.position = position;
+            Player.IgnoreRaycast();
+        }
+
+        /// <summary>Flies the player through the end and waits for the landing.</summary>
+        protected void ReachEnd()
+        {
+            Teleport(new Vector3(0, 30, EndZ - 3));
+            Assert.True(WaitFor(() => Mode() == "GroundEnd", 40));
+        }
+
+        /// <summary>From the landing: the missions screen, the end screen, and its collect button.</summary>
+        protected void Collect()
+        {
+            Assert.True(WaitFor(() => Game.Click("MissionsNextButton"), 10));
+            Assert.True(WaitFor(() => Game.Click("CollectButton"), 10));
+        }
 
         public void Dispose()
         {

@@ -445,7 +445,7 @@ public class SC_ShopScreen : MonoBehaviour
 
                 foreach (SC_BuyButton buttonScript in buy_buttons)
                 {
-                    if (buttonScript.name == "BuyButton") { return; }
+                    if (buttonScript.name == "BuyButton") { buttonScript.SetUpButton(button.cl_buyable_item.buyable_status == e_buyableStatus.Bought ? SC_BuyButton.e_buy_button_type.hidden : GameManager.Instance.currentCoins >= button.cl_buyable_item.i_item_value ? SC_BuyButton.e_buy_button_type.can_buy : SC_BuyButton.e_buy_button_type.cant_buy, button); return; }
                 }
             }
         }
