@@ -53,7 +53,7 @@ namespace Game.Tests
         [InlineData(0.9f, 1f, 5)]
         public void Multiplier_IsDrawnByItsLuck(float from, float to, int multiplier)
         {
-            SeedDrawing(from, to);
+            SeedSoThat(() => { float v = Random.value; return v >= from && v < to; });
             MultiplyCoinEarn.RandomMultiplier();
             Assert.Equal(multiplier, MultiplyCoinEarn.Multiplier);
             var number = (UnityEngine.UI.Text)typeof(MultiplyCoinEarn).GetField("TxtMultiplyNumber", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -61,15 +61,15 @@ namespace Game.Tests
             Assert.Equal("X" + multiplier, number.text);
         }
 
-        /// <summary>Seeds Random so that its next value falls in [from, to).</summary>
-        internal static void SeedDrawing(float from, float to)
+        /// <summary>Seeds Random so that its next draw passes the check.</summary>
+        internal static void SeedSoThat(System.Func<bool> draw)
         {
             for (int seed = 1; ; seed++)
             {
                 Random.InitState(seed);
-                float value = Random.value;
+                bool passes = draw();
                 Random.InitState(seed);
-                if (value >= from && value < to) return;
+                if (passes) return;
             }
         }
     }
