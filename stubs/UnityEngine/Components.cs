@@ -37,17 +37,8 @@ namespace UnityEngine
 
         public Material(string name) { this.name = name; }
 
-        public Material(Material source)
-        {
-            name = source.name;
-            mainTextureScale = source.mainTextureScale;
-            foreach (var p in source.m_properties) m_properties[p.Key] = p.Value;
-        }
-
         public void SetColor(string property, Color value) => m_properties[property] = value;
-        public Color GetColor(string property) => m_properties.TryGetValue(property, out var v) ? (Color)v : Color.white;
         public void SetTexture(string property, Texture value) => m_properties[property] = value;
-        public Texture GetTexture(string property) => m_properties.TryGetValue(property, out var v) ? (Texture)v : null;
         public void SetTextureOffset(string property, Vector2 offset) => m_properties[property + "_Offset"] = offset;
     }
 
@@ -100,10 +91,9 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public int emittedCount { get; private set; }
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
-        public void Emit(int count) => emittedCount += count;
+        public void Emit(int count) { }
     }
 
     public class TextMesh : Component
@@ -117,11 +107,9 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f;
-        public AudioClip lastPlayed { get; private set; }
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
-            lastPlayed = clip;
             Debug.Log("Sound: " + clip?.name);
         }
     }
@@ -140,7 +128,6 @@ namespace UnityEngine
     {
         float m_alpha = 1f;
         public void SetAlpha(float alpha) => m_alpha = alpha;
-        public float GetAlpha() => m_alpha;
     }
 
     public class TextAsset : Object
@@ -232,7 +219,6 @@ namespace UnityEngine
         T Get<T>(string name) => m_parameters.TryGetValue(name, out var p) ? (T)p.value : default;
 
         public void SetTrigger(string name) { m_parameters[name] = (AnimatorControllerParameterType.Trigger, true); StartClip(name); }
-        public void ResetTrigger(string name) => m_parameters[name] = (AnimatorControllerParameterType.Trigger, false);
         public void SetBool(string name, bool value) => m_parameters[name] = (AnimatorControllerParameterType.Bool, value);
         public bool GetBool(string name) => Get<bool>(name);
         public void SetFloat(string name, float value) => m_parameters[name] = (AnimatorControllerParameterType.Float, value);

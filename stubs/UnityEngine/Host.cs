@@ -416,7 +416,7 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None, Space, A, B, N, O, Q, Y, Escape }
+    public enum KeyCode { None, Space, A, B, N, O, Q, Y }
 
     public static class Input
     {

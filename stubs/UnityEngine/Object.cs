@@ -75,8 +75,6 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
     }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     public sealed class GameObject : Object
     {
         [NonSerialized] internal List<Component> m_components = new List<Component>();
@@ -125,8 +123,6 @@ namespace UnityEngine
             else if (wasActive && !activeInHierarchy) Host.Deactivate(this);
         }
 
-        public bool CompareTag(string t) => tag == t;
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type type)
@@ -154,12 +150,12 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string methodName, object value = null)
         {
             bool received = false;
             foreach (var mb in m_components.OfType<MonoBehaviour>().ToList())
                 received |= Host.CallMessage(mb, methodName, value, true);
-            if (!received && options == SendMessageOptions.RequireReceiver)
+            if (!received)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
@@ -223,7 +219,6 @@ namespace UnityEngine
             return default;
         }
 
-        public bool CompareTag(string t) => tag == t;
         public void SendMessage(string methodName, object value = null) => m_go.SendMessage(methodName, value);
     }
 
@@ -268,7 +263,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Host.StopCoroutines(c => c == routine);
         public void StopCoroutine(IEnumerator routine) => Host.StopCoroutines(c => c.m_owner == this && c.m_routine == routine);
         public void StopCoroutine(string methodName) => Host.StopCoroutines(c => c.m_owner == this && c.m_methodName == methodName);
-        public void StopAllCoroutines() => Host.StopCoroutines(c => c.m_owner == this);
 
         public void Invoke(string methodName, float time) => Host.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Host.AddInvoke(this, methodName, time, repeatRate);

@@ -117,7 +117,6 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public Vector2 sizeDelta;
         public Vector2 anchoredPosition
         {
             get => new Vector2(localPosition.x, localPosition.y);
