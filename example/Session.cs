@@ -113,7 +113,7 @@ namespace Example
             Frame();
         }
 
-        /// <summary>What a player would see: the active screens with their texts, and the state of the run.</summary>
+        /// <summary>What a player would see: the active screens with their texts, toggles and buttons, and the state of the run.</summary>
         public string Show()
         {
             var sb = new StringBuilder();
@@ -123,11 +123,12 @@ namespace Example
                 {
                     if (!screen.gameObject.activeInHierarchy) continue;
                     var texts = screen.GetComponentsInChildren<Text>().Where(t => t.enabled && t.text != "").Select(t => t.name + "=" + t.text.Replace("\n", " "));
+                    var toggles = screen.GetComponentsInChildren<Toggle>().Where(t => t.enabled).Select(t => t.name + "=" + (t.isOn ? "on" : "off"));
                     var buttons = screen.GetComponentsInChildren<Button>().Where(b => b.enabled && b.interactable).Select(b => b.name).Distinct();
                     var skins = screen.GetComponentsInChildren<SC_SkinButton>().Select(s => s.cl_buyable_item.s_unique_name
                         + (s.cl_buyable_item.buyable_status == SO_Shop.CL_BuyableItem.e_buyableStatus.Bought ? "" : " (locked)")
                         + (s.transform.Find("Selected").gameObject.activeSelf ? " *" : ""));
-                    var all = texts.Concat(buttons.Select(b => "[" + b + "]")).Concat(skins.Select(s => "{" + s + "}")).ToList();
+                    var all = texts.Concat(toggles).Concat(buttons.Select(b => "[" + b + "]")).Concat(skins.Select(s => "{" + s + "}")).ToList();
                     if (all.Count > 0) sb.AppendLine(screen.name + ": " + string.Join("  ", all));
                 }
             }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -24,8 +25,9 @@ namespace Game.Tests
             Assert.Contains("CollectedCoins=" + collected, end);
 
             Assert.True(Game.Click("CollectButton"));
-            Assert.Equal(2, Save.i_levels);
-            Assert.Equal(collected, Save.i_Coins);
+            var saved = JsonUtility.FromJson<SC_SaveManager.SaveContainer>(File.ReadAllText(Path.Combine(DataPath, "save.json")));
+            Assert.Equal(2, saved.i_levels);
+            Assert.Equal(collected, saved.i_Coins);
             Game.Wait(1.2f);
             Assert.Equal(collected, GameManager.Instance.currentCoins);
             Game.Wait(2f);

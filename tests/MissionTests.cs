@@ -10,8 +10,7 @@ namespace Game.Tests
         void RestartWithMissions(int day, params int[] ids) => RestartWith(s =>
         {
             s.i_Coins = 500;
-            s.missionsProgression.i_DayOfLastMissionStart = day;
-            for (int i = 0; i < 3; i++) s.missionsProgression.missionsArray[i] = new SC_SaveManager.MissionSave { i_missionID = ids[i] };
+            SetMissions(s, day, ids);
         });
 
         static SC_SaveManager.MissionSave[] Saved => Save.missionsProgression.missionsArray;

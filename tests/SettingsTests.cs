@@ -2,7 +2,6 @@ using System.Linq;
 using GameAnalyticsSDK;
 using MoreMountains.NiceVibrations;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -23,7 +22,7 @@ namespace Game.Tests
             Restart();
             Assert.Equal(0f, AudioListener.volume);
             Assert.True(Game.Click("SettingsButton"));
-            Assert.Equal(2, Object.FindObjectsOfType<Toggle>().Count(t => !t.isOn));
+            Assert.Contains("Parameters: Text=振动  ToggleSound=off  ToggleVibration=off", Game.Show());
             Assert.True(Game.Click("CloseSettingsButton"));
             int haptics = MMVibrationManager.Played.Count;
             StartRace();

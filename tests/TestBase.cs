@@ -16,15 +16,20 @@ namespace Game.Tests
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "roperace-tests", Guid.NewGuid().ToString("N"));
         protected Session Game;
 
+        /// <summary>The day's missions are set, not drawn: none of these three (10 grips, 5 cannons, 6 races) completes in a test's race.</summary>
         protected TestBase()
         {
-            Restart();
+            Host.SetPersistentDataPath(DataPath);
+            ForgetSave();
+            RestartWith(s => SetMissions(s, DateTime.Now.Day, 3, 5, 10));
         }
+
+        static void ForgetSave() => typeof(SC_SaveManager).GetField("_saveContainer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
         /// <summary>Starts the game again on the same save, as a new process would.</summary>
         protected void Restart()
         {
-            typeof(SC_SaveManager).GetField("_saveContainer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            ForgetSave();
             Game = new Session(DataPath, _ => { });
             Game.Wait(1f);
         }
@@ -35,6 +40,13 @@ namespace Game.Tests
             change(Save);
             SC_SaveManager.Save();
             Restart();
+        }
+
+        /// <summary>The day's three missions as the game keeps them once drawn, none started.</summary>
+        protected static void SetMissions(SC_SaveManager.SaveContainer s, int day, params int[] ids)
+        {
+            s.missionsProgression.i_DayOfLastMissionStart = day;
+            for (int i = 0; i < 3; i++) s.missionsProgression.missionsArray[i] = new SC_SaveManager.MissionSave { i_missionID = ids[i] };
         }
 
         protected static SC_SaveManager.SaveContainer Save => SC_SaveManager.saveContainer;

@@ -110,7 +110,7 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
-            Debug.Log("Sound: " + clip?.name);
+            if (AudioListener.volume > 0f) Debug.Log("Sound: " + clip?.name);
         }
     }
 
