@@ -17,6 +17,7 @@ public class AdManager : MonoBehaviour
     public static bool b_IsInGame = false;
 
     private bool b_rewardedClosed = false;
+    private bool b_rewarded = false;
 
     void Awake()
     {
@@ -55,6 +56,7 @@ public class AdManager : MonoBehaviour
         if (IronSource.Agent.isRewardedVideoAvailable())
         {
             b_rewardedClosed = false;
+            b_rewarded = false;
             Debug.Log("isRewardedVideoAvailableTrue and Show rewarded");
             IronSource.Agent.showRewardedVideo();
         }
@@ -147,12 +149,15 @@ public class AdManager : MonoBehaviour
     void RewardedVideoAdClosedEvent() { 
         Debug.Log("RewardedVideoAdClosedEvent");
         b_rewardedClosed = true;
+        if (!b_rewarded) { StartCoroutine("CancelWithoutRewardCoroutine"); }
     }
     void RewardedVideoAvailabilityChangedEvent(bool available) { }
     void RewardedVideoAdStartedEvent() { Debug.Log("RewardedVideoAdStartedEvent"); }
     void RewardedVideoAdEndedEvent() { Debug.Log("RewardedVideoAdEndedEvent"); }
     void RewardedVideoAdRewardedEvent(IronSourcePlacement placement) { 
         Debug.Log("RewardedVideoAdRewardedEvent " + placement.getPlacementName());
+        b_rewarded = true;
+        StopCoroutine("CancelWithoutRewardCoroutine");
 
         StopCoroutine("GiveRewardCoroutine");
         StartCoroutine("GiveRewardCoroutine");
@@ -172,6 +177,13 @@ public class AdManager : MonoBehaviour
 
         _f_interstitialTimer = 0f;
         AdOverEvent?.Invoke();
+    }
+
+    // The reward can come after the close: the cancel waits for it a moment.
+    IEnumerator CancelWithoutRewardCoroutine()
+    {
+        yield return new WaitForSecondsRealtime(1f);
+        AdCancelEvent?.Invoke();
     }
 
     #region Banner Not add

@@ -51,7 +51,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AskForAd_RunsThePlannedActionAfterTheVideo_OrTheCancelWhenItCantBeShown()
+        public void AskForAd_RunsThePlannedActionAfterTheVideo_OrTheCancelWhenItCantBeShownOrIsClosedBeforeTheReward()
         {
             int done = 0, cancelled = 0;
             AdActionManager.Instance.AskForAd(() => done++, () => cancelled++);
@@ -64,14 +64,21 @@ namespace Game.Tests
             Assert.Equal((2, 0), (done, cancelled));
 
             Action<IronSourcePlacement> rewarded = IronSourceEvents.onRewardedVideoAdRewardedEvent;
+            Action closed = IronSourceEvents.onRewardedVideoAdClosedEvent;
             IronSourceEvents.onRewardedVideoAdRewardedEvent = null;
             try
             {
+                IronSourceEvents.onRewardedVideoAdClosedEvent = null;
                 AdActionManager.Instance.AskForAd(() => done++, () => cancelled++);
                 IronSourceEvents.onRewardedVideoAdShowFailedEvent(new IronSourceError(509, "no fill"));
+                Assert.Equal((2, 1), (done, cancelled));
+
+                IronSourceEvents.onRewardedVideoAdClosedEvent = closed;
+                AdActionManager.Instance.AskForAd(() => done++, () => cancelled++);
             }
-            finally { IronSourceEvents.onRewardedVideoAdRewardedEvent = rewarded; }
-            Assert.Equal((2, 1), (done, cancelled));
+            finally { IronSourceEvents.onRewardedVideoAdRewardedEvent = rewarded; IronSourceEvents.onRewardedVideoAdClosedEvent = closed; }
+            Game.Wait(1.5f);
+            Assert.Equal((2, 2), (done, cancelled));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -14,6 +15,24 @@ namespace Game.Tests
         });
 
         static SC_SaveManager.MissionSave[] Saved => Save.missionsProgression.missionsArray;
+
+        static int Handlers(Type type, string name) =>
+            ((Delegate)type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.GetInvocationList().Length ?? 0;
+
+        [Fact]
+        public void Restart_LeavesNoHandlerOfTheOldScenes_SoACoinMovesOnlyTheNewMissions()
+        {
+            RestartWithMissions(DateTime.Now.Day, 1, 5, 10);
+            int picked = Handlers(typeof(Coin), "OnPicked"), pickups = Handlers(typeof(GameManager), "OnCoinPickupOccured");
+            RestartWithMissions(DateTime.Now.Day, 3, 5, 10);
+            Assert.Equal((picked - 1, pickups), (Handlers(typeof(Coin), "OnPicked"), Handlers(typeof(GameManager), "OnCoinPickupOccured")));
+
+            StartRace();
+            Teleport(UnityEngine.Object.FindObjectsOfType<Coin>().First().transform.position);
+            Game.Frame();
+            Assert.Equal(1, GameManager.Instance.collectedCoins);
+            Assert.Equal(0, Saved[0].i_lastSavedProgression);
+        }
 
         [Fact]
         public void Missions_ThreeADay_ProgressFromTheRace_RewardedOnceOnCompletion()

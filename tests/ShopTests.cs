@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -86,8 +88,8 @@ namespace Game.Tests
             Assert.True(Game.Click("ShopButton"));
             Skin(4, "Ninja").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Game.Click("BuyButton"));
+            Assert.True(Game.Click("CloseShopButton"));
             Assert.Equal("Ninja", Player.sc_CharSkel_current.name);
-            Skin(4, "Ninja").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Save.shop.b_is_wearing_special_clothes);
             Restart();
             Assert.Equal("Ninja", Player.sc_CharSkel_current.name);
@@ -98,6 +100,36 @@ namespace Game.Tests
             Assert.False(Save.shop.b_is_wearing_special_clothes);
             Assert.True(Player.transform.Find("Liam/Clothes/Liam_Tshirt").gameObject.activeSelf);
             Assert.False(Player.transform.Find("Liam/Clothes/Liam_Suit").gameObject.activeSelf);
+
+            Skin(4, "Ninja").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(Save.shop.b_is_wearing_special_clothes);
+            Skin(0, "Liam_Hoodie").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(Game.Click("BuyButton"));
+            Assert.True(Game.Click("CloseShopButton"));
+            Assert.Equal("Liam", Player.sc_CharSkel_current.name);
+            Assert.True(Player.transform.Find("Liam/Clothes/Liam_Hoodie").gameObject.activeSelf);
+        }
+
+        static object Offset(Material m) =>
+            ((Dictionary<string, object>)typeof(Material).GetField("m_properties", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m)).GetValueOrDefault("_MainTex_Offset");
+
+        [Fact]
+        public void RopeSkins_OnlyThePlayersAnimatedRopeScrolls()
+        {
+            var rainbow = RopeManager.Instance.RopeScriptableObjectManager.RopeSkinList[4];
+            foreach (var (field, value) in new (string, object)[] { ("isAnimated", true), ("offsetSpeed", 1f), ("offsetDirection", new Vector2(1, 0)) })
+                typeof(RopeSkin).GetField("<" + field + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(rainbow, value);
+            RopeManager.Instance.SetRopeSkin(Object.FindObjectsOfType<AI>().First().GetComponentInChildren<LineRenderer>(), 4);
+            Game.Wait(0.5f);
+            Assert.Null(Offset(PlayerRope.sharedMaterial));
+
+            Assert.True(Game.Click("ShopButton"));
+            Skin(3, "arc_en_ciel").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Game.Wait(0.5f);
+            Assert.NotNull(Offset(PlayerRope.sharedMaterial));
+            Skin(3, "bleu").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Game.Wait(0.5f);
+            Assert.Null(Offset(PlayerRope.sharedMaterial));
         }
     }
 }

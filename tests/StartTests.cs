@@ -1,3 +1,6 @@
+using System.Linq;
+using GameAnalyticsSDK;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -14,6 +17,19 @@ namespace Game.Tests
             Assert.Contains("CoinsCount=1.5K", screen);
             Assert.Contains("Text=3/4", screen);
             Assert.Contains("[PlayButton]", screen);
+        }
+
+        [Fact]
+        public void Start_InitialisesAnalyticsOnConsent_AndAPromotionClosedLaterLoadsNothingAgain()
+        {
+            typeof(GameAnalytics).GetProperty("Initialized").SetValue(null, false);
+            RestartWith(s => s.b_gdpr_accepted = true);
+            Assert.True(GameAnalytics.Initialized);
+
+            var player = Player;
+            Object.FindObjectsOfType<Loader>().Single().OnPromotionClosed();
+            Game.Wait(0.5f);
+            Assert.Same(player, Player);
         }
 
         [Theory]

@@ -280,7 +280,7 @@ public class SC_ShopScreen : MonoBehaviour
                     SC_SaveManager.saveContainer.shop.li_normal_clothes.Add(_skin_button.cl_buyable_item.s_unique_name);
                 }
 
-                if (_b_attribute_skin){SC_SaveManager.saveContainer.shop.s_normal_clothes = _skin_button.cl_buyable_item.s_unique_name;}
+                if (_b_attribute_skin){SC_SaveManager.saveContainer.shop.s_normal_clothes = _skin_button.cl_buyable_item.s_unique_name; SC_SaveManager.saveContainer.shop.b_is_wearing_special_clothes = false;}
                 break;
 
             case e_buyableType.head_accessories:
@@ -290,7 +290,7 @@ public class SC_ShopScreen : MonoBehaviour
                     SC_SaveManager.saveContainer.shop.li_head_accessory.Add(_skin_button.cl_buyable_item.s_unique_name);
                 }
 
-                if (_b_attribute_skin){SC_SaveManager.saveContainer.shop.s_head_accessory = _skin_button.cl_buyable_item.s_unique_name;}
+                if (_b_attribute_skin){SC_SaveManager.saveContainer.shop.s_head_accessory = _skin_button.cl_buyable_item.s_unique_name; SC_SaveManager.saveContainer.shop.b_is_wearing_special_clothes = false;}
                 break;
 
             case e_buyableType.special_clothes:
@@ -298,7 +298,7 @@ public class SC_ShopScreen : MonoBehaviour
                 {
                     SC_SaveManager.saveContainer.shop.li_special_clothes.Add(_skin_button.cl_buyable_item.s_unique_name);
                 }
-                if (_b_attribute_skin) { SC_SaveManager.saveContainer.shop.s_special_clothes = _skin_button.cl_buyable_item.s_unique_name; }
+                if (_b_attribute_skin) { SC_SaveManager.saveContainer.shop.s_special_clothes = _skin_button.cl_buyable_item.s_unique_name; SC_SaveManager.saveContainer.shop.b_is_wearing_special_clothes = true; }
                 break;
 
             case e_buyableType.rope_accessories:

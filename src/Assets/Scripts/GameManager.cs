@@ -129,6 +129,11 @@ public class GameManager : MonoBehaviour
         AdjustObstaclesOpacity();
     }
 
+    private void OnDestroy()
+    {
+        Coin.OnPicked -= Coin_OnPicked;
+    }
+
     #endregion
 
     /// <summary>

@@ -21,17 +21,16 @@ public class Loader : Ketchapp.KetchappCallbackBehaviour
 
     void Start()
     {
-        Application.targetFrameRate = 60;
-        SceneManager.LoadScene(1);
-        SceneManager.LoadScene(2, LoadSceneMode.Additive);
-        SceneManager.LoadScene(3, LoadSceneMode.Additive);
-        SceneManager.LoadScene(4, LoadSceneMode.Additive);
+        LoadGameScene();
     }
 
     //___________________________________________________________________________________________________________________
 
     void LoadGameScene()
     {
+        if (b_gameLoaded) { return; }
+        b_gameLoaded = true;
+
         // Initialisation GDPR
         if (SC_SaveManager.saveContainer.b_gdpr_accepted)
         {

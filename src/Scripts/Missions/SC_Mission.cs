@@ -199,6 +199,14 @@ public class SC_Mission : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        if (currentMission != null)
+        {
+            UnSubscribeToEvents();
+        }
+    }
+
     public void OnMissionProgression()
     {
         i_MissionProgression += 1;

@@ -136,4 +136,9 @@ public class CoinFollow : MonoBehaviour
 
         t_CoinParent.gameObject.SetActive(false);
     }
+
+    private void OnDestroy()
+    {
+        GameManager.OnCoinPickupOccured -= PlayPickupAnimation;
+    }
 }

@@ -105,6 +105,7 @@ public class RopeManager : MonoBehaviour
         {
             Debug.Log("RopeAnimated");
             _rope_line_renderer.textureMode = LineTextureMode.Tile;
+            if (_rope_line_renderer != ropeLineRenderer) { return; }
             IsAnimated = true;
             currentRopeSpeedOffset = ropeSkin.offsetSpeed;
             currentOffsetDirectionX = ropeSkin.offsetDirection.x;
@@ -112,6 +113,8 @@ public class RopeManager : MonoBehaviour
         }
         else
         {
+            if (_rope_line_renderer == ropeLineRenderer) { IsAnimated = false; }
+
             //Stretch Logic
             if (ropeSkin.lineRenderertextureMode == RopeSkin.LineRendererTextureMode.Stretch)
             {

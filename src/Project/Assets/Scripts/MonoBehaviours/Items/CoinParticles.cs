@@ -14,4 +14,9 @@ public class CoinParticles : MonoBehaviour
 		transform.position = c.transform.position;
 		_poufParticles.Emit(20);
 	}
+
+	private void OnDestroy ()
+	{
+		Coin.OnPicked -= PlayPoufAnimation;
+	}
 }
