@@ -26,6 +26,7 @@ namespace Game.Tests
             int picked = Handlers(typeof(Coin), "OnPicked"), pickups = Handlers(typeof(GameManager), "OnCoinPickupOccured");
             RestartWithMissions(DateTime.Now.Day, 3, 5, 10);
             Assert.Equal((picked - 1, pickups), (Handlers(typeof(Coin), "OnPicked"), Handlers(typeof(GameManager), "OnCoinPickupOccured")));
+            Assert.Single(IronSourceEvents.onRewardedVideoAdClosedEvent.GetInvocationList());
 
             StartRace();
             Teleport(UnityEngine.Object.FindObjectsOfType<Coin>().First().transform.position);
