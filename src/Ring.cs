@@ -59,8 +59,7 @@ public class Ring : MonoBehaviour {
             yield return null;
         }
 
-        var destination = Quaternion.LookRotation(direction);
-        transform.rotation = destination;
+        transform.rotation = Quaternion.LookRotation(direction);
     }
 
     private IEnumerator ResetRotation(float delay) {
@@ -70,13 +69,11 @@ public class Ring : MonoBehaviour {
         while (timer <= delay) {
             timer += Time.unscaledDeltaTime;
 
-            var roation = Quaternion.identity;
-            transform.rotation = Quaternion.Slerp(oldRotation, roation, timer / delay);
+            transform.rotation = Quaternion.Slerp(oldRotation, Quaternion.identity, timer / delay);
             yield return null;
         }
 
-        var destination = Quaternion.identity;
-        transform.rotation = destination;
+        transform.rotation = Quaternion.identity;
     }
 
     private IEnumerator SetPlayerModeBoost(MainCharacter character, float delay) {

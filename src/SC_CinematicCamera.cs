@@ -9,7 +9,7 @@ public class SC_CinematicCamera : MonoBehaviour
     public Camera cam_gameplay;
 
 
-    [HeaderAttribute("Start Camera (General)")] [SerializeField, Range(1, 3)]
+    [Header("Start Camera (General)")] [SerializeField, Range(1, 3)]
     private float startCam_duration = 1.5f;
 
     [SerializeField, Range(-10, 10)]
@@ -24,14 +24,14 @@ public class SC_CinematicCamera : MonoBehaviour
     [SerializeField, Range(-180, 180)]
     private float startCam_initialRotY = 180;
 
-    [HeaderAttribute("Start Camera (Start)")] [SerializeField, Range(-180, 180)]
+    [Header("Start Camera (Start)")] [SerializeField, Range(-180, 180)]
     private float startCam_initialRotX;
 
     [SerializeField, Range(-180, 180)]
     private float startCam_initialRotZ;
 
 
-    [HeaderAttribute("End Camera (General)")] [SerializeField, Range(1, 3)]
+    [Header("End Camera (General)")] [SerializeField, Range(1, 3)]
     private float endCam_duration = 1.5f;
 
     [SerializeField, Range(.01f, 1)]
@@ -46,7 +46,7 @@ public class SC_CinematicCamera : MonoBehaviour
     [SerializeField, Range(-2, 2)]
     private float endCam_verticalOffsetEnd = 0.5f;
 
-    [HeaderAttribute("End Camera (End)")] [SerializeField, Range(-180, 180)]
+    [Header("End Camera (End)")] [SerializeField, Range(-180, 180)]
     private float endCam_targetRotX = -8;
 
     [SerializeField, Range(-180, 180)]

@@ -237,7 +237,7 @@ public class AI : Character
                            LayerMask.GetMask("Environement"));
         if (currentFrameRays.Length > 0)
         {
-            foreach (var ray in currentFrameRays.ToList())
+            foreach (var ray in currentFrameRays)
             {
                 if (ray.collider.GetComponent(typeof(Obstacle)) != null)
                 {
@@ -363,7 +363,7 @@ public class AI : Character
     {
         transform.position += Vector3.forward * runSpeed * Time.deltaTime;
 
-        if (!Physics.Raycast(transform.position + Vector3.forward * jumpDistanceBeforeFalling, Vector3.down, out _, 10f, (int)environementLayer))
+        if (!Physics.Raycast(transform.position + Vector3.forward * jumpDistanceBeforeFalling, Vector3.down, out _, 10f, environementLayer))
         {
             sc_CharSkel_current.animator.SetTrigger("jump");
             ropeSpeed = jumpForce;
@@ -453,7 +453,7 @@ public class AI : Character
 
     private void DoActionAirFinish()
     {
-        if (Physics.Raycast(transform.position, Vector3.down, out var hit, 2.65f, (int)groundLayer))
+        if (Physics.Raycast(transform.position, Vector3.down, out var hit, 2.65f, groundLayer))
         {
             transform.position = hit.point + Vector3.up * 2.65f;
             SetModeGroundEnd();
@@ -719,23 +719,23 @@ public class AI : Character
         Grip closerGripFront = GetCloserGripFront();
         Grip closerGripBack = GetCloserGripBack();
 
-        if (!(bool)closerGripFront && !(bool)closerGripBack)
+        if (!closerGripFront && !closerGripBack)
         {
             return null;
         }
 
-        if (!(bool)closerGripFront)
+        if (!closerGripFront)
         {
-            if (!(bool)closerGripBack)
+            if (!closerGripBack)
             {
                 return null;
             }
             return closerGripBack;
         }
 
-        if (!(bool)closerGripBack)
+        if (!closerGripBack)
         {
-            if (!(bool)closerGripFront)
+            if (!closerGripFront)
             {
                 return null;
             }

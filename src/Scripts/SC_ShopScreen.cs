@@ -375,7 +375,6 @@ public class SC_ShopScreen : MonoBehaviour
 
         if (available_skins.Count > 0)
         {
-            float timer = Time.timeSinceLevelLoad;
             int i_skin_chosen = Random.Range(0, available_skins.Count);
             int i_nb_iterations = available_skins.Count * 3 + i_skin_chosen;
 

@@ -358,7 +358,7 @@ public class GameManager : MonoBehaviour
         {
             if (collectedCoins > 0)
             {
-                int amountToAdd = ((int)initCollectedCoins / 100);
+                int amountToAdd = (initCollectedCoins / 100);
 
                 if (amountToAdd == 0)
                 {
@@ -435,7 +435,7 @@ public class GameManager : MonoBehaviour
         {
             if (collectedCoins > 0)
             {
-                int amountToAdd = ((int)amountToCollect / 100);
+                int amountToAdd = (amountToCollect / 100);
 
                 if (amountToAdd == 0)
                 {

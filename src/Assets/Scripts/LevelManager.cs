@@ -189,7 +189,7 @@ public class LevelManager : MonoBehaviour
 
                 if (SC_AbTestingManager.s_testing_value == "normal" || SC_AbTestingManager.s_testing_value == "greyBumper")
                 {
-                    var pattern = Instantiate(myCoinPatterns.patterns[Random.Range(0, myCoinPatterns.patterns.Count)],
+                    Instantiate(myCoinPatterns.patterns[Random.Range(0, myCoinPatterns.patterns.Count)],
                         coinDetector);
                 }
 
@@ -221,8 +221,7 @@ public class LevelManager : MonoBehaviour
 
                 if (coinTimer > delayBeforeCoinSpawnRing)
                 {
-                    Coin coin = Instantiate(coinPrefab, spawnPos, Quaternion.Euler(0, 0, 90), ringCoins.transform)
-                        .GetComponent<Coin>();
+                    Instantiate(coinPrefab, spawnPos, Quaternion.Euler(0, 0, 90), ringCoins.transform);
                 }
 
                 coinTimer += coinSpawnTimeDistance;
@@ -246,8 +245,7 @@ public class LevelManager : MonoBehaviour
 
                 if (decreasingAcceleration > delayBeforeCoinSpawnRing - (coinTimer))
                 {
-                    Coin coin = Instantiate(coinPrefab, spawnPos, Quaternion.Euler(0, 0, 90), ringCoins.transform)
-                        .GetComponent<Coin>();
+                    Instantiate(coinPrefab, spawnPos, Quaternion.Euler(0, 0, 90), ringCoins.transform);
                 }
 
                 decreasingAcceleration += coinSpawnTimeDistance;

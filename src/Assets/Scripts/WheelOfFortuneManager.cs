@@ -35,7 +35,7 @@ public class WheelOfFortuneManager : MonoBehaviour
     public int CoinValueBlue;
 
 
-    private Vector2 Intervalnumber = Vector3.zero;
+    private Vector2 Intervalnumber = Vector2.zero;
 
     //On affiche l'interface du skin qu'on a choisit à débloquer
 
@@ -102,7 +102,7 @@ public class WheelOfFortuneManager : MonoBehaviour
     {
         foreach (var skinBorder in SC_ShopScreen.Instance.store_pages[3].skin_buttons)
         {
-            if (skinBorder.cl_buyable_item.buyable_status == 0)
+            if (skinBorder.cl_buyable_item.buyable_status == CL_BuyableItem.e_buyableStatus.Waiting)
             {
                 SkinRewardIcon.sprite = skinBorder.cl_buyable_item.spr_icon;
                 skinbutton = skinBorder;

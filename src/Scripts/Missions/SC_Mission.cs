@@ -22,7 +22,7 @@ public class SC_Mission : MonoBehaviour
     public Text TextNameMissionDone;
 
 
-    [HeaderAttribute("Element Mission")]
+    [Header("Element Mission")]
     public MissionDescription currentMission;
 
     public AnimationCurve ProgressBarAnimation;
@@ -65,7 +65,7 @@ public class SC_Mission : MonoBehaviour
         TextJaugeProgress.text = currentMission.i_CurrentProgression.ToString() + "/" + currentMission.objectiveValues[currentMission.i_CurrentDifficulty].ToString();
 
         TextRewardMission.text = currentMission.i_RewardValues[currentMission.i_CurrentDifficulty].ToString();
-        JaugeProgress.fillAmount = (float)currentMission.i_CurrentProgression / (float)currentMission.objectiveValues[currentMission.i_CurrentDifficulty];
+        JaugeProgress.fillAmount = (float)currentMission.i_CurrentProgression / currentMission.objectiveValues[currentMission.i_CurrentDifficulty];
         JaugeNewProgress.fillAmount = JaugeProgress.fillAmount;
         i_MissionProgression = currentMission.i_CurrentProgression;
 
@@ -249,7 +249,7 @@ public class SC_Mission : MonoBehaviour
     IEnumerator progressJauge(int _i_newProgression, float duration)
     {
         float startTime = Time.time;
-        float targetValue = (float)currentMission.i_CurrentProgression / (float)currentMission.objectiveValues[currentMission.i_CurrentDifficulty];
+        float targetValue = (float)currentMission.i_CurrentProgression / currentMission.objectiveValues[currentMission.i_CurrentDifficulty];
         targetValue = Mathf.Clamp(targetValue, 0, 1f);
 
         while (Time.time <= startTime + duration)

@@ -39,9 +39,8 @@ public class SC_CharacterSkins : MonoBehaviour {
 		}
 
 		public void EnableClothes(bool _b) {
-			Transform[] array = t_clothes;
-			foreach (Transform transform in array) {
-				transform.gameObject.SetActive(_b);
+			foreach (Transform t_cloth in t_clothes) {
+				t_cloth.gameObject.SetActive(_b);
 			}
 		}
 	}
@@ -79,23 +78,20 @@ public class SC_CharacterSkins : MonoBehaviour {
 		character = GetComponent<Character>();
 		head_accesories = new Cl_HeadAccesory[head_accesories_parent[0].childCount];
 		for (int i = 0; i < head_accesories_parent[0].childCount; i++) {
-			Cl_HeadAccesory cl_HeadAccesory = new Cl_HeadAccesory(head_accesories_parent[0].GetChild(i));
-			head_accesories[i] = cl_HeadAccesory;
+			head_accesories[i] = new Cl_HeadAccesory(head_accesories_parent[0].GetChild(i));
 		}
 
 		normal_clothes = new Cl_NormalCloth[t_normal_clothes_parent.childCount];
 		for (int j = 0; j < t_normal_clothes_parent.childCount; j++) {
-			Cl_NormalCloth cl_NormalCloth = new Cl_NormalCloth(t_normal_clothes_parent.GetChild(j));
-			normal_clothes[j] = cl_NormalCloth;
+			normal_clothes[j] = new Cl_NormalCloth(t_normal_clothes_parent.GetChild(j));
 		}
 
-		SC_CharacterSkeleton[] componentsInChildren = GetComponentsInChildren<SC_CharacterSkeleton>(true);
-		special_clothes = new CL_SpecialCloth[componentsInChildren.Length];
-		for (int k = 0; k < componentsInChildren.Length; k++) {
-			CL_SpecialCloth cL_SpecialCloth = new CL_SpecialCloth(componentsInChildren[k]);
-			special_clothes[k] = cL_SpecialCloth;
+		SC_CharacterSkeleton[] skeletons = GetComponentsInChildren<SC_CharacterSkeleton>(true);
+		special_clothes = new CL_SpecialCloth[skeletons.Length];
+		for (int k = 0; k < skeletons.Length; k++) {
+			special_clothes[k] = new CL_SpecialCloth(skeletons[k]);
 			if (k != 0) {
-				componentsInChildren[k].gameObject.SetActive(false);
+				skeletons[k].gameObject.SetActive(false);
 			}
 		}
 	}
@@ -119,10 +115,10 @@ public class SC_CharacterSkins : MonoBehaviour {
 	public void SetDance(string _s_dance_Name) {
 		for (int i = 0; i < dancesAnimations.Length; i++) {
 			if (dancesAnimations[i].name == _s_dance_Name) {
-				SC_CharacterSkeleton[] componentsInChildren = GetComponentsInChildren<SC_CharacterSkeleton>(true);
-				for (int j = 0; j < componentsInChildren.Length; j++) {
-					AnimatorOverrideController animatorOverrideController = new AnimatorOverrideController(componentsInChildren[j].animator.runtimeAnimatorController);
-					componentsInChildren[j].animator.runtimeAnimatorController = animatorOverrideController;
+				SC_CharacterSkeleton[] skeletons = GetComponentsInChildren<SC_CharacterSkeleton>(true);
+				for (int j = 0; j < skeletons.Length; j++) {
+					AnimatorOverrideController animatorOverrideController = new AnimatorOverrideController(skeletons[j].animator.runtimeAnimatorController);
+					skeletons[j].animator.runtimeAnimatorController = animatorOverrideController;
 					animatorOverrideController["oldDancing"] = dancesAnimations[i];
 				}
 				break;
@@ -196,8 +192,7 @@ public class SC_CharacterSkins : MonoBehaviour {
 
             for (int i = 0; i < parameters.Length; i++)
             {
-                CL_animator_parameter temp_parameter = new CL_animator_parameter(_animator.parameters[i], _animator);
-                parameters[i] = temp_parameter;
+                parameters[i] = new CL_animator_parameter(_animator.parameters[i], _animator);
             }
 
         }

@@ -98,7 +98,7 @@ public class DeathScreenReviveOrSkip : MonoBehaviour
 
             timerText.text = Mathf.RoundToInt(currentTimerValue) + "秒";
 
-            timerImage.fillAmount = ((float)currentTimerValue)/((float)maxTimerValue);
+            timerImage.fillAmount = currentTimerValue / maxTimerValue;
 
             yield return null;
         }

@@ -197,7 +197,7 @@ public class MainCharacter : Character
         {
             if (CurrentGrip == currentGrip)
             {
-                CurrentGrip.ToggleVisual(enabled = true);
+                CurrentGrip.ToggleVisual(enabled: true);
             }
             else
             {
@@ -215,7 +215,7 @@ public class MainCharacter : Character
             NearestGrip = currentGrip;
             if (NearestGrip && NearestGrip != CurrentGrip)
             {
-                NearestGrip.ToggleVisual(enabled = true);
+                NearestGrip.ToggleVisual(enabled: true);
             }
         }
         else if (!currentGrip && NearestGrip)
@@ -258,7 +258,7 @@ public class MainCharacter : Character
         RaycastHit[] ctHit = Physics.RaycastAll(previousFramePosition, transform.position - previousFramePosition, Vector3.Distance(transform.position, previousFramePosition), LayerMask.GetMask("Environement"));
         if (ctHit.Length > 0)
         {
-            foreach (RaycastHit oneHit in ctHit.ToList())
+            foreach (RaycastHit oneHit in ctHit)
             {
                 if (oneHit.collider.GetComponent(typeof(Obstacle)) != null)
                 {
@@ -311,10 +311,9 @@ public class MainCharacter : Character
     private IEnumerator LerpFOVvalue(float start, float end, float time)
     {
         float startTime = Time.timeSinceLevelLoad;
-        float Duration = time;
-        while (Time.timeSinceLevelLoad < startTime + Duration)
+        while (Time.timeSinceLevelLoad < startTime + time)
         {
-            Camera.main.fieldOfView = Mathf.Lerp(start, end, (Time.timeSinceLevelLoad - startTime) / Duration);
+            Camera.main.fieldOfView = Mathf.Lerp(start, end, (Time.timeSinceLevelLoad - startTime) / time);
             yield return null;
         }
         Camera.main.fieldOfView = end;
@@ -609,8 +608,7 @@ public class MainCharacter : Character
     {
         transform.rotation = targetfollow.rotation * Quaternion.Euler(rotToAlignSpline);
 
-        Vector3 new_pos = targetfollow.TransformPoint(pos_spirale_local_offset);
-        transform.position = new_pos;
+        transform.position = targetfollow.TransformPoint(pos_spirale_local_offset);
 
     }
 
