@@ -26,7 +26,7 @@ public class AdManager : MonoBehaviour
 
     void Start()
     {
-        InitiateIronSourceCallbakcs();
+        InitiateIronSourceCallbacks();
         IronSource.Agent.loadInterstitial();
         if (!SC_SaveManager.saveContainer.b_noads)
         {
@@ -94,7 +94,7 @@ public class AdManager : MonoBehaviour
 
     /************* IronSource Callback Methods *************/
 
-    void InitiateIronSourceCallbakcs() {
+    void InitiateIronSourceCallbacks() {
 
         //Add Interstitial Events
         IronSourceEvents.onInterstitialAdReadyEvent += InterstitialAdReadyEvent;

@@ -92,18 +92,18 @@ public class Rankings : MonoBehaviour {
             }
         }
 
-        int num = 0;
+        int position = 0;
         for (int i = 0; i < rankingsFinished.Count; i++) {
-            num = playerRanking == num + 1 ? num + 2 : num + 1;
-            rankingsFinished[i].Update(num, GetPositionLetters(num));
+            position = playerRanking == position + 1 ? position + 2 : position + 1;
+            rankingsFinished[i].Update(position, GetPositionLetters(position));
         }
         for (int i = 0; i < rankingsPlaying.Count; i++) {
-            num = playerRanking == num + 1 ? num + 2 : num + 1;
-            rankingsPlaying[i].Update(num, GetPositionLetters(num));
+            position = playerRanking == position + 1 ? position + 2 : position + 1;
+            rankingsPlaying[i].Update(position, GetPositionLetters(position));
         }
         for (int i = 0; i < rankingsDied.Count; i++) {
-            num = playerRanking == num + 1 ? num + 2 : num + 1;
-            rankingsDied[i].Update(num, GetPositionLetters(num));
+            position = playerRanking == position + 1 ? position + 2 : position + 1;
+            rankingsDied[i].Update(position, GetPositionLetters(position));
         }
     }
 
@@ -138,19 +138,19 @@ public class Rankings : MonoBehaviour {
             text = someAI.GetComponentInChildren<Text>();
         }
 
-        public void Update(int num, string th) {
-            if (previousPosition != num) {
-                text.text = num + th;
+        public void Update(int position, string letters) {
+            if (previousPosition != position) {
+                text.text = position + letters;
                 if (rankIcons) {
-                    if (num == 1) {
+                    if (position == 1) {
                         ai.ToggleCrown(true);
                         text.gameObject.SetActive(false);
-                    } else if (num != 1) {
+                    } else if (position != 1) {
                         ai.ToggleCrown(false);
                         text.gameObject.SetActive(true);
                     }
                 }
-                previousPosition = num;
+                previousPosition = position;
             }
         }
 

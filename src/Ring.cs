@@ -54,22 +54,22 @@ public class Ring : MonoBehaviour {
         while (timer <= duration) {
             timer += Time.unscaledDeltaTime;
 
-            var roation = Quaternion.LookRotation(direction);
-            transform.rotation = Quaternion.Slerp(oldRotation, roation, timer / duration);
+            var rotation = Quaternion.LookRotation(direction);
+            transform.rotation = Quaternion.Slerp(oldRotation, rotation, timer / duration);
             yield return null;
         }
 
         transform.rotation = Quaternion.LookRotation(direction);
     }
 
-    private IEnumerator ResetRotation(float delay) {
+    private IEnumerator ResetRotation(float duration) {
         yield return new WaitForSecondsRealtime(1f);
         var timer = 0f;
         var oldRotation = transform.rotation;
-        while (timer <= delay) {
+        while (timer <= duration) {
             timer += Time.unscaledDeltaTime;
 
-            transform.rotation = Quaternion.Slerp(oldRotation, Quaternion.identity, timer / delay);
+            transform.rotation = Quaternion.Slerp(oldRotation, Quaternion.identity, timer / duration);
             yield return null;
         }
 

@@ -122,19 +122,19 @@ public class SC_CinematicCamera : MonoBehaviour
     IEnumerator StartCinematicCoroutine()
     {
         cam_cinematic.enabled = true;
-        float tim = Time.timeSinceLevelLoad;
+        float startTime = Time.timeSinceLevelLoad;
 
         Quaternion quatInit = cam_cinematic.transform.rotation;
 
-        while (Time.timeSinceLevelLoad < tim + startCam_duration)
+        while (Time.timeSinceLevelLoad < startTime + startCam_duration)
         {
             cam_cinematic.transform.rotation = Quaternion.Lerp(quatInit, cam_gameplay.transform.rotation,
-                (Time.timeSinceLevelLoad - tim) / startCam_duration);
+                (Time.timeSinceLevelLoad - startTime) / startCam_duration);
 
             cam_cinematic.transform.position = t_target.position - cam_cinematic.transform.forward *
                 Mathf.Lerp(startCam_distanceStart, startCam_distanceEnd,
-                    (Time.timeSinceLevelLoad - tim) / startCam_duration) + Vector3.up *
-                Mathf.Lerp(startCam_verticalOffset, 0, (Time.timeSinceLevelLoad - tim) / startCam_duration);
+                    (Time.timeSinceLevelLoad - startTime) / startCam_duration) + Vector3.up *
+                Mathf.Lerp(startCam_verticalOffset, 0, (Time.timeSinceLevelLoad - startTime) / startCam_duration);
             yield return null;
         }
 
@@ -149,23 +149,23 @@ public class SC_CinematicCamera : MonoBehaviour
     IEnumerator StartFinishCinematicCoroutine()
     {
         cam_cinematic.enabled = true;
-        float tim = Time.unscaledTime;
+        float startTime = Time.unscaledTime;
 
         Vector3 posInit = cam_gameplay.transform.position;
         Quaternion quatInit = cam_gameplay.transform.rotation;
 
-        while (Time.unscaledTime < tim + endCam_duration)
+        while (Time.unscaledTime < startTime + endCam_duration)
         {
             cam_cinematic.transform.rotation = Quaternion.Lerp(quatInit,
                 Quaternion.Euler(endCam_targetRotX, endCam_targetRotY, endCam_targetRotZ),
-                (Time.unscaledTime - tim) / endCam_duration);
+                (Time.unscaledTime - startTime) / endCam_duration);
 
             cam_cinematic.transform.position = Vector3.Lerp(posInit, t_target.position,
-                (Time.unscaledTime - tim) / endCam_durationSwapGameplayToTarget) - cam_cinematic.transform.forward *
+                (Time.unscaledTime - startTime) / endCam_durationSwapGameplayToTarget) - cam_cinematic.transform.forward *
                                                Mathf.Lerp(endCam_distanceStart, endCam_distanceEnd,
-                                                   (Time.unscaledTime - tim) / endCam_duration) +
+                                                   (Time.unscaledTime - startTime) / endCam_duration) +
                                                cam_cinematic.transform.up * Mathf.Lerp(0, endCam_verticalOffsetEnd,
-                                                   (Time.unscaledTime - tim) / endCam_duration);
+                                                   (Time.unscaledTime - startTime) / endCam_duration);
             yield return null;
         }
 
@@ -181,21 +181,21 @@ public class SC_CinematicCamera : MonoBehaviour
     {
         b_followPlayer = false;
         cam_cinematic.enabled = true;
-        float tim = Time.unscaledTime;
+        float startTime = Time.unscaledTime;
 
         Vector3 posInit = cam_cinematic.transform.position;
         Quaternion quatInit = cam_cinematic.transform.rotation;
 
-        while (Time.unscaledTime < tim + endCam_duration)
+        while (Time.unscaledTime < startTime + endCam_duration)
         {
             cam_cinematic.transform.rotation = Quaternion.Lerp(quatInit, Quaternion.Euler(-8, 180, 0),
-                (Time.unscaledTime - tim) / endCam_duration);
+                (Time.unscaledTime - startTime) / endCam_duration);
 
             cam_cinematic.transform.position = Vector3.Lerp(posInit, t_target.position,
-                (Time.unscaledTime - tim) / endCam_durationSwapGameplayToTarget) - cam_cinematic.transform.forward *
-                                               Mathf.Lerp(20, 15, (Time.unscaledTime - tim) / endCam_duration) +
+                (Time.unscaledTime - startTime) / endCam_durationSwapGameplayToTarget) - cam_cinematic.transform.forward *
+                                               Mathf.Lerp(20, 15, (Time.unscaledTime - startTime) / endCam_duration) +
                                                cam_cinematic.transform.up * Mathf.Lerp(2, 1,
-                                                   (Time.unscaledTime - tim) / endCam_duration);
+                                                   (Time.unscaledTime - startTime) / endCam_duration);
             yield return null;
         }
 

@@ -532,14 +532,14 @@ public class AI : Character
         float distance = Mathf.Abs((nearestGrip.transform.position - transform.position).magnitude) + 2;
         bool gripIsHighEnough = nearestGrip.transform.position.y - transform.position.y > 0f;
         bool gripIsFarEnough = distance > randomDistance;
-        bool ra = nearestGrip.transform.position.y - ground.position.y > distance;
+        bool gripIsHighAboveGround = nearestGrip.transform.position.y - ground.position.y > distance;
 
         if (nearestGrip.transform.position.z - transform.position.z > 0 || sameGrip)
         {
-            return gripIsHighEnough && gripIsFarEnough && ra;
+            return gripIsHighEnough && gripIsFarEnough && gripIsHighAboveGround;
         }
 
-        return gripIsFarEnough && ra;
+        return gripIsFarEnough && gripIsHighAboveGround;
     }
 
     bool ShouldFly()
@@ -743,9 +743,9 @@ public class AI : Character
         }
 
         var distBack = (transform.position - closerGripBack.transform.position).sqrMagnitude;
-        var distFront = (closerGripFront.transform.position - transform.position).sqrMagnitude + distBack;
+        var distSum = (closerGripFront.transform.position - transform.position).sqrMagnitude + distBack;
 
-        if (distBack / distFront <= gripBackRatio)
+        if (distBack / distSum <= gripBackRatio)
         {
             return closerGripBack;
         }

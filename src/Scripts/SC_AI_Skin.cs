@@ -40,11 +40,11 @@ public class SC_AI_Skin : MonoBehaviour
     public void GenerateRandomSkin()
     {
         Transform LiamHead = transform.Find("Liam").Find("Liam").Find("_Head");
-        int Random_index = Random.Range(0, LiamHead.childCount);
+        int Random_index_head = Random.Range(0, LiamHead.childCount);
 
         for (int i = 0; i < LiamHead.childCount; i++)
         {
-            if (i == Random_index)
+            if (i == Random_index_head)
             {
                 LiamHead.GetChild(i).gameObject.SetActive(true);
                 // Assignationd'un material au hasard
@@ -57,11 +57,11 @@ public class SC_AI_Skin : MonoBehaviour
         }
 
         Transform UpperBody = transform.Find("Liam").Find("Liam").Find("_UpperBody");
-        int Random_index_2 = Random.Range(1, UpperBody.childCount);
+        int Random_index_upper_body = Random.Range(1, UpperBody.childCount);
 
         for (int i = 0; i < UpperBody.childCount; i++)
         {
-            if (i == Random_index_2)
+            if (i == Random_index_upper_body)
             {
                 UpperBody.GetChild(i).gameObject.SetActive(true);
                 // Assignationd'un material au hasard

@@ -342,9 +342,9 @@ public class SC_ShopScreen : MonoBehaviour
 
     public void OnClickEarnMoneyWithAds()
     {
-        AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-        jo.Call("showVideo", new object[] { "5" });
+        AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        activity.Call("showVideo", new object[] { "5" });
 
         if (SC_SaveManager.saveContainer.b_gdpr_accepted) { GameAnalyticsSDK.GameAnalytics.NewDesignEvent("guiClick:rewardedAd:earnCurrency:try"); }
     }

@@ -396,9 +396,9 @@ public class GameManager : MonoBehaviour
 
         yield return new WaitForSeconds(.3f);
 
-        int index = SC_SaveManager.saveContainer.i_levels;
+        int level = SC_SaveManager.saveContainer.i_levels;
 
-        if (index % 4 == 0 & isVictory)
+        if (level % 4 == 0 & isVictory)
         {
             StartCoroutine(uiManager.ObjectPop(.3f, UIManager.Instance.whellOfFortuneScreen.transform.Find("PopupParent")));
             UIManager.Instance.whellOfFortuneScreen.SetActive(true);
@@ -408,7 +408,7 @@ public class GameManager : MonoBehaviour
             SC_DailyReward.Instance.TryShowDailyReward();
         }
 
-        if (index == 5 && isVictory)
+        if (level == 5 && isVictory)
         {
             UIManager.Instance.DisplayPopupNotation(true);
         }
@@ -586,7 +586,7 @@ public class GameManager : MonoBehaviour
     /// Trigger a zoom for a boost effect with a specific duration
     /// </summary>
     /// <param name="_duration"></param>
-    public void SpeedBoost2(float _duration)
+    public void SpeedBoost(float _duration)
     {
         StartCoroutine(SlowMo(_duration, zoom_slowMoSpeed));
     }

@@ -55,11 +55,11 @@ public class Loader : Ketchapp.KetchappCallbackBehaviour
 
     static void MyOnCommandCenterUpdateFunction()
     {
-        float i_result = 0;
-        if (float.TryParse(GameAnalyticsSDK.GameAnalytics.GetCommandCenterValueAsString("inter_timer"), out i_result))
+        float f_result = 0;
+        if (float.TryParse(GameAnalyticsSDK.GameAnalytics.GetCommandCenterValueAsString("inter_timer"), out f_result))
         {
-            Debug.Log(i_result);
-            AdManager.f_interstitialTimerStartValue = i_result;
+            Debug.Log(f_result);
+            AdManager.f_interstitialTimerStartValue = f_result;
         }
     }
 

@@ -61,14 +61,14 @@ public class MainCamera : MonoBehaviour
     public IEnumerator FadeZoomInOut(float zoomDuration)
     {
         float _currentTime = 0;
-        float _currentTime2 = cam.fieldOfView;
+        float _startFov = cam.fieldOfView;
         Vector3 _currentOffset = cam.transform.position - target.position;
         smoothTime = 0f;
 
         while (_currentTime <= zoomDuration)
         {
             _currentTime += Time.unscaledDeltaTime;
-            cam.fieldOfView = Mathf.Lerp(_currentTime2, defaultFOV,
+            cam.fieldOfView = Mathf.Lerp(_startFov, defaultFOV,
                 zoomCurve.Evaluate(_currentTime / zoomDuration));
             currentOffset = Vector3.Lerp(_currentOffset, zoomOffset,
                 zoomCurve.Evaluate(_currentTime / zoomDuration));
@@ -82,19 +82,19 @@ public class MainCamera : MonoBehaviour
     public IEnumerator FadeZoomInOut2(float zoomDuration)
     {
         float _currentTime = 0;
-        float _currentTime2 = cam.fieldOfView;
-        const float finalTime = 50;
+        float _startFov = cam.fieldOfView;
+        const float finalFov = 50;
         smoothTime = 0f;
 
         while (_currentTime <= zoomDuration)
         {
             _currentTime += Time.unscaledDeltaTime;
-            cam.fieldOfView = Mathf.Lerp(_currentTime2, finalTime,
+            cam.fieldOfView = Mathf.Lerp(_startFov, finalFov,
                 zoomCurve2.Evaluate(_currentTime / zoomDuration));
             yield return null;
         }
 
-        cam.fieldOfView = _currentTime2;
+        cam.fieldOfView = _startFov;
         smoothTime = 0.15f;
     }
 }

@@ -46,6 +46,6 @@ public class PlayerRank : MonoBehaviour
             yield return null;
         }
 
-        transform.localScale = new Vector3(1f, 1f, 1f);
+        transform.localScale = bottomScale;
     }
 }

@@ -70,7 +70,7 @@ public class WheelOfFortuneManager : MonoBehaviour
     private Vector3 angles = Vector3.zero;
 
     public Transform nothanks;
-    Coroutine corout;
+    Coroutine noThanksCoroutine;
     void Start()
     {
 
@@ -100,12 +100,12 @@ public class WheelOfFortuneManager : MonoBehaviour
 
     void RewardSkinSetup()
     {
-        foreach (var skinBorder in SC_ShopScreen.Instance.store_pages[3].skin_buttons)
+        foreach (var ropeSkinButton in SC_ShopScreen.Instance.store_pages[3].skin_buttons)
         {
-            if (skinBorder.cl_buyable_item.buyable_status == CL_BuyableItem.e_buyableStatus.Waiting)
+            if (ropeSkinButton.cl_buyable_item.buyable_status == CL_BuyableItem.e_buyableStatus.Waiting)
             {
-                SkinRewardIcon.sprite = skinBorder.cl_buyable_item.spr_icon;
-                skinbutton = skinBorder;
+                SkinRewardIcon.sprite = ropeSkinButton.cl_buyable_item.spr_icon;
+                skinbutton = ropeSkinButton;
                 BlueRewardPanelCoin.SetActive(false);
                 BlueRewardPanelSkin.SetActive(true);
             }
@@ -157,7 +157,7 @@ public class WheelOfFortuneManager : MonoBehaviour
         {
             SpinAgainButton.gameObject.SetActive(false);
 
-            StopCoroutine(corout);
+            StopCoroutine(noThanksCoroutine);
 
             nothanks.gameObject.SetActive(false);
 
@@ -260,7 +260,7 @@ public class WheelOfFortuneManager : MonoBehaviour
             else
             {
                 
-                corout = StartCoroutine(UIManager.Instance.ObjectEnableAndFadeIn(1f, 1f, nothanks));
+                noThanksCoroutine = StartCoroutine(UIManager.Instance.ObjectEnableAndFadeIn(1f, 1f, nothanks));
               
 
                 SpinButton.gameObject.SetActive(false);
@@ -310,7 +310,7 @@ public class WheelOfFortuneManager : MonoBehaviour
         {
             
             SpinAgainButton.gameObject.SetActive(true);
-            corout = StartCoroutine(UIManager.Instance.ObjectEnableAndFadeIn(1f, 1f, nothanks));
+            noThanksCoroutine = StartCoroutine(UIManager.Instance.ObjectEnableAndFadeIn(1f, 1f, nothanks));
         }
 
         if (secondSpin == false)
@@ -335,13 +335,13 @@ public class WheelOfFortuneManager : MonoBehaviour
     {
 
         SC_SoundManager.PlaySoundEffect("wheel", 1);
-        var t = Time.timeSinceLevelLoad;
+        var startTime = Time.timeSinceLevelLoad;
         var duration = this.spinDuration;
         var from = angles.z;
 
-        while (Time.timeSinceLevelLoad <= (t + duration))
+        while (Time.timeSinceLevelLoad <= (startTime + duration))
         {
-            angles.z = Mathf.Lerp(from, (1080 + degreesToRotate), animCurve.Evaluate((Time.timeSinceLevelLoad - t) / duration));
+            angles.z = Mathf.Lerp(from, (1080 + degreesToRotate), animCurve.Evaluate((Time.timeSinceLevelLoad - startTime) / duration));
             Spinner.transform.localEulerAngles = angles;
 
             yield return null;

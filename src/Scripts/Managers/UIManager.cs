@@ -178,11 +178,11 @@ public class UIManager : MonoBehaviour
         dic_coins_jump_rewards = new Dictionary<int, bool>();
 
         {
-            if (DateTime.TryParse(SC_SaveManager.saveContainer.s_date_double_coin, out DateTime temp))
+            if (DateTime.TryParse(SC_SaveManager.saveContainer.s_date_double_coin, out DateTime doubleCoinStart))
             {
-                if ((DateTime.Now - temp).TotalSeconds < (delayChrono))
+                if ((DateTime.Now - doubleCoinStart).TotalSeconds < (delayChrono))
                 {
-                    OnclickDoubleCoin(false, delayChrono - (float)(DateTime.Now - temp).TotalSeconds);
+                    OnclickDoubleCoin(false, delayChrono - (float)(DateTime.Now - doubleCoinStart).TotalSeconds);
                 }
             }
         }
@@ -262,7 +262,7 @@ public class UIManager : MonoBehaviour
         }
     }
 
-    IEnumerator ChangeWheelCountWithDelay(float _f, Text _txt)
+    IEnumerator ChangeWheelCountWithDelay(float _f_delay, Text _txt)
     {
         txt_WheelCountStartScreen.transform.parent.gameObject.SetActive(false);
 
@@ -273,7 +273,7 @@ public class UIManager : MonoBehaviour
         {
             StartCoroutine(ObjectPop(0.5f, txt_WheelCountStartScreen.transform.parent));
         }
-        yield return new WaitForSeconds(_f);
+        yield return new WaitForSeconds(_f_delay);
        
 
         _txt.text = s;
@@ -538,18 +538,18 @@ public class UIManager : MonoBehaviour
     IEnumerator FadeAndOptionalInvoke(Color color, float fadeIn, float fadeOut, float length, Action toInvoke = null)
     {
         overlayAlphaColor.gameObject.SetActive(true);
-        Color temp = color;
+        Color fadeColor = color;
 
         float startTime = Time.timeSinceLevelLoad;
         float duration = fadeIn;
         while (Time.timeSinceLevelLoad <= startTime + duration)
         {
-            temp.a = Mathf.Lerp(0, 1, (Time.timeSinceLevelLoad - startTime) / duration);
-            overlayAlphaColor.color = temp;
+            fadeColor.a = Mathf.Lerp(0, 1, (Time.timeSinceLevelLoad - startTime) / duration);
+            overlayAlphaColor.color = fadeColor;
             yield return null;
         }
-        temp.a = 1;
-        overlayAlphaColor.color = temp;
+        fadeColor.a = 1;
+        overlayAlphaColor.color = fadeColor;
 
         toInvoke?.Invoke();
 
@@ -559,12 +559,12 @@ public class UIManager : MonoBehaviour
         duration = fadeOut;
         while (Time.timeSinceLevelLoad <= startTime + duration)
         {
-            temp.a = Mathf.Lerp(1, 0, (Time.timeSinceLevelLoad - startTime) / duration);
-            overlayAlphaColor.color = temp;
+            fadeColor.a = Mathf.Lerp(1, 0, (Time.timeSinceLevelLoad - startTime) / duration);
+            overlayAlphaColor.color = fadeColor;
             yield return null;
         }
-        temp.a = 0;
-        overlayAlphaColor.color = temp;
+        fadeColor.a = 0;
+        overlayAlphaColor.color = fadeColor;
         overlayAlphaColor.gameObject.SetActive(false);
     }
 

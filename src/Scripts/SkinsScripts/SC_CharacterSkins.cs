@@ -170,10 +170,10 @@ public class SC_CharacterSkins : MonoBehaviour {
 	}
 
 
-    public void CopyAnimator(Animator _ator1,Animator _ator2)
+    public void CopyAnimator(Animator _ator_from,Animator _ator_to)
     {
-        CL_AnimatorState original = new CL_AnimatorState(_ator1);
-        original.PasteAnimatorState(_ator2);
+        CL_AnimatorState original = new CL_AnimatorState(_ator_from);
+        original.PasteAnimatorState(_ator_to);
     }
 
     [System.Serializable] 

@@ -23,18 +23,18 @@ public class CoinFollow : MonoBehaviour
 
     void Update ()
     {
-        var _temp = MainCharacter.Instance.transform.position + (Vector3.right * f_offetX);
+        var _worldPos = MainCharacter.Instance.transform.position + (Vector3.right * f_offetX);
 
         var _pos = Vector3.zero;
 
         if (SC_CinematicCamera.instance.cam_cinematic.enabled == false)
         {
-            _pos = Camera.main.WorldToScreenPoint(_temp);
+            _pos = Camera.main.WorldToScreenPoint(_worldPos);
         }
 
         else
         {
-            _pos = SC_CinematicCamera.instance.cam_cinematic.WorldToScreenPoint(_temp);
+            _pos = SC_CinematicCamera.instance.cam_cinematic.WorldToScreenPoint(_worldPos);
         }
         
         transform.position = new Vector3(_pos.x, _pos.y,_pos.z);
@@ -74,8 +74,8 @@ public class CoinFollow : MonoBehaviour
 
     private void PlayAnimation(int total)
     {
-        StopCoroutine("coinAparitionAnimationCotourine");
-        StartCoroutine("coinAparitionAnimationCotourine");
+        StopCoroutine("coinApparitionAnimationCoroutine");
+        StartCoroutine("coinApparitionAnimationCoroutine");
         _text.text = "+" + total;
     }
 
@@ -87,7 +87,7 @@ public class CoinFollow : MonoBehaviour
 
     public Text _txt;
 
-    private IEnumerator coinAparitionAnimationCotourine()
+    private IEnumerator coinApparitionAnimationCoroutine()
     {
         t_CoinParent.gameObject.SetActive(true);
 
@@ -126,7 +126,7 @@ public class CoinFollow : MonoBehaviour
         {
             StopCoroutine(delayedAnimation);
         }
-        StopCoroutine("coinAparitionAnimationCotourine");
+        StopCoroutine("coinApparitionAnimationCoroutine");
 
         delayCoroutineRunning = false;
 

@@ -25,12 +25,12 @@ public class RopeManager : MonoBehaviour
 
     void Start()
     {
-        AI[] temp_ais = FindObjectsOfType<AI>();
-        ai_line_renderers = new LineRenderer[temp_ais.Length];
+        AI[] ais = FindObjectsOfType<AI>();
+        ai_line_renderers = new LineRenderer[ais.Length];
 
-        for (int i = 0; i < temp_ais.Length; i++)
+        for (int i = 0; i < ais.Length; i++)
         {
-            ai_line_renderers[i] = temp_ais[i].GetComponentInChildren<LineRenderer>(); 
+            ai_line_renderers[i] = ais[i].GetComponentInChildren<LineRenderer>(); 
         }
 
         SetAiRandomLineRenderers();

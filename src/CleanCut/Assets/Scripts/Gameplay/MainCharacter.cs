@@ -857,8 +857,8 @@ public class MainCharacter : Character
             else
             {
                 FinishDie(true);
-                AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
+                AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
                 currentActivity.Call("showInters");
             }
         }
@@ -1089,8 +1089,8 @@ public class MainCharacter : Character
 
 
         float grip_back_distance = (transform.position - cGripB.transform.position).sqrMagnitude;
-        float grip_distance_ratio = ((cGripF.transform.position - transform.position).sqrMagnitude + grip_back_distance);
-        if (grip_back_distance / grip_distance_ratio <= gripBackRatio)
+        float grip_distances_sum = ((cGripF.transform.position - transform.position).sqrMagnitude + grip_back_distance);
+        if (grip_back_distance / grip_distances_sum <= gripBackRatio)
         {
             return cGripB;
         }
@@ -1101,7 +1101,7 @@ public class MainCharacter : Character
 
     private Grip GetCloserGripFront()
     {
-        Grip logest = null;
+        Grip closerGrip = null;
         float distance = float.MaxValue;
         for (int i = inRangeGrips.Count - 1; i >= 0; i--)
         {
@@ -1109,19 +1109,19 @@ public class MainCharacter : Character
             {
                 return null;
             }
-            float temp = Vector3.Distance(transform.position, inRangeGrips[i].transform.position);
-            if (temp < distance && transform.position.z <= inRangeGrips[i].transform.position.z)
+            float gripDistance = Vector3.Distance(transform.position, inRangeGrips[i].transform.position);
+            if (gripDistance < distance && transform.position.z <= inRangeGrips[i].transform.position.z)
             {
-                logest = inRangeGrips[i];
-                distance = temp;
+                closerGrip = inRangeGrips[i];
+                distance = gripDistance;
             }
         }
-        return logest;
+        return closerGrip;
     }
 
     private Grip GetCloserGripBack()
     {
-        Grip logest = null;
+        Grip closerGrip = null;
         float distance = float.MaxValue;
         for (int i = inRangeGrips.Count - 1; i >= 0; i--)
         {
@@ -1129,14 +1129,14 @@ public class MainCharacter : Character
             {
                 return null;
             }
-            float temp = Vector3.Distance(transform.position, inRangeGrips[i].transform.position);
-            if (temp < distance && transform.position.z > inRangeGrips[i].transform.position.z)
+            float gripDistance = Vector3.Distance(transform.position, inRangeGrips[i].transform.position);
+            if (gripDistance < distance && transform.position.z > inRangeGrips[i].transform.position.z)
             {
-                logest = inRangeGrips[i];
-                distance = temp;
+                closerGrip = inRangeGrips[i];
+                distance = gripDistance;
             }
         }
-        return logest;
+        return closerGrip;
     }
 
     private bool IsPlayerGoingClockWise(Grip currentGrip)

@@ -56,7 +56,7 @@ public class loopingManager : MonoBehaviour
             player.isLooping = true;
 
             // Increment player speed
-            GameManager.Instance.SpeedBoost2(0.5f);
+            GameManager.Instance.SpeedBoost(0.5f);
 
             // Snap player to position in the center of the looping
             StartCoroutine(player.SnapToPosition(TargetFollow.position + OffsetTarget, 0.4f, false));

@@ -32,9 +32,9 @@ public class EndLevel : MonoBehaviour
         for (var i = 0; i < 15; i++)
         {
             var _go = Instantiate(go_TextMesh_Prefab, textes_parent);
-            var _gs = _go.GetComponent<TextMesh>();
-            _gs.transform.localPosition = new Vector3(5.5278f + (5.5278f * i), 0.1f, -0.05555641f)   ;
-            _gs.text = (50 + (i * 50)).ToString();
+            var _textMesh = _go.GetComponent<TextMesh>();
+            _textMesh.transform.localPosition = new Vector3(5.5278f + (5.5278f * i), 0.1f, -0.05555641f)   ;
+            _textMesh.text = (50 + (i * 50)).ToString();
         }
     }
 
