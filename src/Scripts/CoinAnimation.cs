@@ -65,7 +65,7 @@ public class CoinAnimation : MonoBehaviour
 
     IEnumerator CoinMoveAnimation()
     {
-        float min = 0;
+        float startScale = 0;
 
         float delay = 0.01f;
 
@@ -75,7 +75,7 @@ public class CoinAnimation : MonoBehaviour
             cCoin.CoinRect.anchoredPosition = randomPosition;
             cCoin.MoveDuration = Random.Range(minMoveDurationSpeed, maxMoveDurationSpeed);
             cCoin.DisplayDuration = Random.Range(minDisplaySpeed, maxDisplaySpeed);
-            cCoin.CoinRect.localScale = new Vector3(min, min, min);
+            cCoin.CoinRect.localScale = new Vector3(startScale, startScale, startScale);
             cCoin.StartPosition = cCoin.CoinRect.position;
             cCoin.CoinRect.gameObject.SetActive(true);
         }
@@ -101,19 +101,17 @@ public class CoinAnimation : MonoBehaviour
 
     IEnumerator AppearCoinCoroutine(CurrentCoin coin)
     {
-        Vector3 aVector = new Vector3(1, 1, 1);
-
-        float min = 0;
+        float scale = 0;
 
         float startTime = Time.time;
 
         while (Time.time < startTime + coin.DisplayDuration)
         {
-            min = 1 * animCurveDisplay.Evaluate((Time.time - startTime) / coin.DisplayDuration);
-            coin.CoinRect.localScale = new Vector3(min, min, min);
+            scale = 1 * animCurveDisplay.Evaluate((Time.time - startTime) / coin.DisplayDuration);
+            coin.CoinRect.localScale = new Vector3(scale, scale, scale);
             yield return null;
         }
-        coin.CoinRect.localScale = aVector;
+        coin.CoinRect.localScale = Vector3.one;
     }
 
     IEnumerator MoveCoinCoroutine(CurrentCoin coin)
