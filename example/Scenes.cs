@@ -382,7 +382,7 @@ namespace Example
             // tutorial, daily reward, coin animation
             var tap = Go("TapToPlay", c, active: false);
             tap.AddComponent<TapToPlay>();
-            Add<PlayAnimationCurve>(tap, "textToBlink", Text(tap.transform, "Text", "点击屏幕"));
+            Add<PlayAnimationCurve>(tap, "textToBlink", Text(tap.transform, "Text", "点击屏幕"), "curve", Curve());
             var daily = Go("DailyRewardScreen", c, active: false);
             Text(daily.transform, "Text", "每日奖励 +100");
             Button(daily.transform, "DailyRewardOkButton", () => daily.SetActive(false), "好的");

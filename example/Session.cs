@@ -154,7 +154,7 @@ namespace Example
             bool ok = true;
             switch (words[0])
             {
-                case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
+                case "wait": ok = float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds); if (ok) Wait(seconds); break;
                 case "press": Press(); break;
                 case "release": Release(); break;
                 case "tap": Press(); Release(); break;

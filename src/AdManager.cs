@@ -87,6 +87,10 @@ public class AdManager : MonoBehaviour
                 {
                     IronSource.Agent.showInterstitial();
                 }
+                else
+                {
+                    IronSource.Agent.loadInterstitial();
+                }
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -36,6 +37,22 @@ namespace Game.Tests
             Game.Wait(1.5f);
             Assert.DoesNotContain("[ReviveButton]", Game.Show());
             Assert.True(WaitFor(() => Game.Show().Contains("DailyMissions:"), 3));
+        }
+
+        [Fact]
+        public void Death_TakesTheFieldOfViewBackFromABoost()
+        {
+            StartRace();
+            float fov = Camera.main.fieldOfView;
+            typeof(MainCharacter).GetMethod("PlaySpeedEffect", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Player, new object[] { 3 });
+            Game.Wait(0.7f);
+            FallAt(EndZ * 0.7f);
+            Assert.True(WaitFor(() => Camera.main.fieldOfView == fov, 1.5f));
+            for (int i = 0; i < 90; i++)
+            {
+                Game.Frame();
+                Assert.Equal(fov, Camera.main.fieldOfView);
+            }
         }
 
         [Fact]

@@ -37,6 +37,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LongJump_TheCurrentDistanceBlinks_EvenAfterALongFrame()
+        {
+            StartRace();
+            ReachEnd();
+            var text = Object.FindObjectsOfType<SC_text_highscore>().Single().GetComponent<UnityEngine.UI.Text>();
+            Host.Frame(1f);
+            var alphas = Enumerable.Range(0, 60).Select(_ => { Game.Frame(); return text.color.a; }).ToList();
+            Assert.All(alphas, a => Assert.InRange(a, 0f, 1f));
+            Assert.True(alphas.Max() - alphas.Min() > 0.9f);
+        }
+
+        [Fact]
         public void Finish_AfterARacer_LosesAndKeepsTheLevel()
         {
             StartRace();

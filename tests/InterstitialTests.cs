@@ -34,6 +34,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Interstitial_AfterAFailedLoad_IsLoadedAgainWhenOneIsWanted()
+        {
+            int shown = IronSource.Agent.interstitialsShown;
+            AdManager.f_interstitialTimerStartValue = -1f;
+            try
+            {
+                IronSource.Agent.noFill = true;
+                AdManager.Instance.TryCallInterstitalAd();
+                Assert.False(IronSource.Agent.isInterstitialReady());
+                IronSource.Agent.noFill = false;
+                AdManager.Instance.TryCallInterstitalAd();
+                AdManager.Instance.TryCallInterstitalAd();
+            }
+            finally { AdManager.f_interstitialTimerStartValue = 30f; IronSource.Agent.noFill = false; }
+            Assert.Equal(shown + 2, IronSource.Agent.interstitialsShown);
+        }
+
+        [Fact]
         public void Interstitial_NotBeforeThePlayTime_NorWithNoAds()
         {
             int shown = IronSource.Agent.interstitialsShown;

@@ -22,9 +22,9 @@ namespace Game.Tests
         [Fact]
         public void Restart_LeavesNoHandlerOfTheOldScenes_SoACoinMovesOnlyTheNewMissions()
         {
-            RestartWithMissions(DateTime.Now.Day, 1, 5, 10);
+            RestartWithMissions(DayNumber(DateTime.Today), 1, 5, 10);
             int picked = Handlers(typeof(Coin), "OnPicked"), pickups = Handlers(typeof(GameManager), "OnCoinPickupOccured");
-            RestartWithMissions(DateTime.Now.Day, 3, 5, 10);
+            RestartWithMissions(DayNumber(DateTime.Today), 3, 5, 10);
             Assert.Equal((picked - 1, pickups), (Handlers(typeof(Coin), "OnPicked"), Handlers(typeof(GameManager), "OnCoinPickupOccured")));
             Assert.Single(IronSourceEvents.onRewardedVideoAdClosedEvent.GetInvocationList());
 
@@ -38,7 +38,7 @@ namespace Game.Tests
         [Fact]
         public void Missions_ThreeADay_ProgressFromTheRace_RewardedOnceOnCompletion()
         {
-            RestartWithMissions(DateTime.Now.Day, 0, 1, 10);
+            RestartWithMissions(DayNumber(DateTime.Today), 0, 1, 10);
             Assert.True(Game.Click("MissionsButtonImage"));
             Game.Wait(1f);
             string screen = Game.Show();
@@ -67,17 +67,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Missions_AreKeptTheSameDay_AndNewOnANewDay()
+        public void Missions_AreKeptTheSameDay_AndNewOnAnotherDay_EvenTheSameDayOfAnotherMonth()
         {
-            RestartWithMissions(DateTime.Now.Day, 2, 3, 5);
+            RestartWithMissions(DayNumber(DateTime.Today), 2, 3, 5);
             Saved[1].i_lastSavedProgression = 7;
             SC_SaveManager.Save();
             Restart();
             Assert.Equal(new[] { 2, 3, 5 }, Saved.Select(m => m.i_missionID));
             Assert.Equal(7, SC_DailyMission.instance.li_Sc_Missions[1].currentMission.i_CurrentProgression);
 
-            RestartWithMissions(DateTime.Now.AddDays(-1).Day, 2, 3, 5);
-            Assert.Equal(DateTime.Now.Day, Save.missionsProgression.i_DayOfLastMissionStart);
+            RestartWithMissions(DayNumber(DateTime.Today.AddMonths(-1)), 2, 3, 5);
+            Assert.Equal(DayNumber(DateTime.Today), Save.missionsProgression.i_DayOfLastMissionStart);
             Assert.Equal(3, Saved.Select(m => m.i_missionID).Distinct().Count());
             Assert.All(Saved, m => Assert.Equal(0, m.i_lastSavedProgression));
             Assert.Equal(new[] { 0, 1, 2 }, SC_DailyMission.instance.li_Sc_Missions.Select(m => m.currentMission.i_CurrentDifficulty));
@@ -86,7 +86,7 @@ namespace Game.Tests
         [Fact]
         public void Missions_CountGripsBouncesAndCannons()
         {
-            RestartWithMissions(DateTime.Now.Day, 3, 2, 5);
+            RestartWithMissions(DayNumber(DateTime.Today), 3, 2, 5);
             StartRace();
             Game.Wait(1f);
             Game.Press();
@@ -102,7 +102,7 @@ namespace Game.Tests
         [Fact]
         public void Missions_CountDistanceOnDeath_RacesAndBoughtSkins()
         {
-            RestartWithMissions(DateTime.Now.Day, 4, 10, 9);
+            RestartWithMissions(DayNumber(DateTime.Today), 4, 10, 9);
             Assert.True(Game.Click("ShopButton"));
             Assert.True(Game.Click("UnlockButton"));
             Game.Wait(6f);

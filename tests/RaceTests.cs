@@ -15,6 +15,9 @@ namespace Game.Tests
             Assert.Equal("Fly", Mode());
             Assert.Equal(0.1f, Time.timeScale, 3);
             Assert.Contains("TapToPlay", Game.Show());
+            var blink = Object.FindObjectsOfType<PlayAnimationCurve>().Single().GetComponentInChildren<UnityEngine.UI.Text>();
+            Game.Frame();
+            Assert.Equal(AnimationCurve.EaseInOut(0, 0, 1, 1).Evaluate(Mathf.PingPong(Time.time, 1f)), blink.color.a, 3);
 
             Game.Press();
             Game.Release();
@@ -55,6 +58,21 @@ namespace Game.Tests
             float z = Player.transform.position.z;
             Game.Wait(1f);
             Assert.True(Player.transform.position.z < z);
+        }
+
+        [Fact]
+        public void Bounce_ATapJustAfterIt_KeepsThePlayerFlyingOnceTheBounceHasCarriedItOutOfReach()
+        {
+            StartRace();
+            Game.Wait(1f);
+            Assert.NotNull(Player.NearestGrip);
+            Player.SetModeBounce(-Vector3.forward);
+            Game.Press();
+            Game.Release();
+            Game.Wait(0.3f);
+            Assert.Null(Player.NearestGrip);
+            Assert.Equal("Fly", Mode());
+            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]

@@ -20,6 +20,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Start_ShownAgainSoon_PopsTheWheelCountOnceAfterTheLastShow()
+        {
+            var wheelCount = UIManager.Instance.txt_WheelCountStartScreen.transform.parent.gameObject;
+            Assert.True(Game.Click("ShopButton"));
+            Assert.True(Game.Click("CloseShopButton"));
+            Game.Wait(0.3f);
+            Assert.True(Game.Click("ShopButton"));
+            Assert.True(Game.Click("CloseShopButton"));
+            Game.Wait(0.3f);
+            Assert.False(wheelCount.activeSelf);
+            Game.Wait(1f);
+            Assert.True(wheelCount.activeSelf);
+            Assert.Contains("Text=1/4", Game.Show());
+        }
+
+        [Fact]
+        public void Start_TheSessionReportsAWaitWithoutSeconds_AndGoesOn()
+        {
+            Assert.True(Game.Run("wait"));
+            Assert.True(Game.Run("wait soon"));
+            Assert.True(Game.Run("wait 0.5"));
+        }
+
+        [Fact]
         public void Start_InitialisesAnalyticsOnConsent_AndAPromotionClosedLaterLoadsNothingAgain()
         {
             typeof(GameAnalytics).GetProperty("Initialized").SetValue(null, false);

@@ -21,7 +21,7 @@ namespace Game.Tests
         {
             Host.SetPersistentDataPath(DataPath);
             ForgetSave();
-            RestartWith(s => SetMissions(s, DateTime.Now.Day, 3, 5, 10));
+            RestartWith(s => SetMissions(s, DayNumber(DateTime.Today), 3, 5, 10));
         }
 
         static void ForgetSave() => typeof(SC_SaveManager).GetField("_saveContainer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -48,6 +48,9 @@ namespace Game.Tests
             s.missionsProgression.i_DayOfLastMissionStart = day;
             for (int i = 0; i < 3; i++) s.missionsProgression.missionsArray[i] = new SC_SaveManager.MissionSave { i_missionID = ids[i] };
         }
+
+        /// <summary>A date as the missions keep it: days since DateTime.MinValue.</summary>
+        protected static int DayNumber(DateTime date) => (date - DateTime.MinValue).Days;
 
         protected static SC_SaveManager.SaveContainer Save => SC_SaveManager.saveContainer;
         protected static MainCharacter Player => MainCharacter.Instance;

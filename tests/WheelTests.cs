@@ -88,7 +88,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Wheel_BlueGivesAnUnownedRopeSkin_OrCoinsOnceAllAreOwned()
+        public void Wheel_BlueGivesAnUnownedRopeSkin_OrCoinsOnceAllAreOwned_EvenOwnedSinceTheWheelLastOpened()
         {
             OpenWheel();
             AdTests.SeedSoThat(() => Random.Range(0, 100) >= 80);
@@ -100,9 +100,11 @@ namespace Game.Tests
             Assert.Contains(skin, Save.shop.li_rope_accessories);
             Assert.Equal(skin, Save.shop.s_rope_accessories);
 
+            Wheel.gameObject.SetActive(false);
+            Wheel.gameObject.SetActive(true);
+            Assert.NotNull(Wheel.skinbutton);
             foreach (var b in SC_ShopScreen.Instance.store_pages[3].skin_buttons) SC_ShopScreen.Instance.ReceiveSkin(b, false);
             Wheel.gameObject.SetActive(false);
-            Wheel.skinbutton = null;
             Wheel.gameObject.SetActive(true);
             int coins = Save.i_Coins;
             AdTests.SeedSoThat(() => Random.Range(0, 100) >= 80);

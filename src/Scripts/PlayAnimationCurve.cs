@@ -14,7 +14,7 @@ public class PlayAnimationCurve : MonoBehaviour
     }
     void Update()
     {
-        _col_text.a = Mathf.PingPong(Time.time, 1f);
+        _col_text.a = curve.Evaluate(Mathf.PingPong(Time.time, 1f));
         textToBlink.color = _col_text;
     }
 

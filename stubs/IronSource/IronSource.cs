@@ -1,4 +1,5 @@
-// Stand-in for the IronSource ad SDK: an ad network that always fills. loadInterstitial makes one ready,
+// Stand-in for the IronSource ad SDK: an ad network that always fills (unless a test sets noFill, as a network
+// error would: loadInterstitial then raises the load failure). loadInterstitial makes one ready,
 // showInterstitial raises opened then closed; the rewarded video is always available and showRewardedVideo
 // raises opened, rewarded, closed; banners load and show. Every call is logged.
 using System;
@@ -46,8 +47,11 @@ public class IronSource
     public void destroyBanner() { bannerShown = false; Debug.Log("IronSource: banner destroyed"); }
     public void onApplicationPause(bool isPaused) { }
 
+    public bool noFill;
+
     public void loadInterstitial()
     {
+        if (noFill) { IronSourceEvents.onInterstitialAdLoadFailedEvent?.Invoke(new IronSourceError(509, "No fill")); return; }
         m_interstitialReady = true;
         IronSourceEvents.Raise(IronSourceEvents.onInterstitialAdReadyEvent);
     }

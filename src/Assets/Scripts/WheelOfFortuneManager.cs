@@ -100,6 +100,7 @@ public class WheelOfFortuneManager : MonoBehaviour
 
     void RewardSkinSetup()
     {
+        skinbutton = null;
         foreach (var ropeSkinButton in SC_ShopScreen.Instance.store_pages[3].skin_buttons)
         {
             if (ropeSkinButton.cl_buyable_item.buyable_status == CL_BuyableItem.e_buyableStatus.Waiting)

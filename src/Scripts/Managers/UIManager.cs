@@ -257,11 +257,13 @@ public class UIManager : MonoBehaviour
 
             txt_RaceStartScreen.text = "关卡 " + SC_SaveManager.saveContainer.i_levels;
 
-            StopCoroutine("ChangeWheelCountWithDelay");
-            StartCoroutine(ChangeWheelCountWithDelay(0.5f, txt_WheelCountStartScreen));
+            if (wheelCountCoroutine != null)
+                StopCoroutine(wheelCountCoroutine);
+            wheelCountCoroutine = StartCoroutine(ChangeWheelCountWithDelay(0.5f, txt_WheelCountStartScreen));
         }
     }
 
+    Coroutine wheelCountCoroutine;
     IEnumerator ChangeWheelCountWithDelay(float _f_delay, Text _txt)
     {
         txt_WheelCountStartScreen.transform.parent.gameObject.SetActive(false);
@@ -296,9 +298,9 @@ public class UIManager : MonoBehaviour
 
     public void OnclickOpenFacebookPage()
     {
-        StopCoroutine(OpenFacebookPage());
-        StopCoroutine(OpenInstagramPage());
-        StartCoroutine(OpenFacebookPage());
+        StopCoroutine("OpenFacebookPage");
+        StopCoroutine("OpenInstagramPage");
+        StartCoroutine("OpenFacebookPage");
     }
 
     IEnumerator OpenFacebookPage()
@@ -309,9 +311,9 @@ public class UIManager : MonoBehaviour
 
     public void OnclickOpenInstagramPage()
     {
-        StopCoroutine(OpenFacebookPage());
-        StopCoroutine(OpenInstagramPage());
-        StartCoroutine(OpenInstagramPage());
+        StopCoroutine("OpenFacebookPage");
+        StopCoroutine("OpenInstagramPage");
+        StartCoroutine("OpenInstagramPage");
     }
 
     IEnumerator OpenInstagramPage()

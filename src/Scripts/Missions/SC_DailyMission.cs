@@ -60,7 +60,7 @@ public class SC_DailyMission : MonoBehaviour
 
         if(_b_Open == true)
         {
-            if(SC_SaveManager.saveContainer.missionsProgression.i_DayOfLastMissionStart != System.DateTime.Now.Day)
+            if(SC_SaveManager.saveContainer.missionsProgression.i_DayOfLastMissionStart != (System.DateTime.Today - System.DateTime.MinValue).Days)
             {
                 InitDailyMissions();
             }
@@ -163,7 +163,7 @@ public class SC_DailyMission : MonoBehaviour
     void InitDailyMissions()
     {
         //si la daily mission n'a pas encore été choisie pour cette journée
-        if (SC_SaveManager.saveContainer.missionsProgression.i_DayOfLastMissionStart != System.DateTime.Now.Day)
+        if (SC_SaveManager.saveContainer.missionsProgression.i_DayOfLastMissionStart != (System.DateTime.Today - System.DateTime.MinValue).Days)
         {
             List<int> li_IDofMissionsToSelect = getRandomMissionsIDs();
 
@@ -180,7 +180,7 @@ public class SC_DailyMission : MonoBehaviour
             li_Sc_Missions[2].Init(MissionTemplate2);
 
             SC_SaveManager.saveContainer.missionsProgression.ClearMissions();
-            SC_SaveManager.saveContainer.missionsProgression.i_DayOfLastMissionStart = System.DateTime.Now.Day;
+            SC_SaveManager.saveContainer.missionsProgression.i_DayOfLastMissionStart = (System.DateTime.Today - System.DateTime.MinValue).Days;
             SC_SaveManager.saveContainer.missionsProgression.missionsArray[0].i_missionID = li_IDofMissionsToSelect[0];
             SC_SaveManager.saveContainer.missionsProgression.missionsArray[1].i_missionID = li_IDofMissionsToSelect[1];
             SC_SaveManager.saveContainer.missionsProgression.missionsArray[2].i_missionID = li_IDofMissionsToSelect[2];

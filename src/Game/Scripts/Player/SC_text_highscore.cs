@@ -25,7 +25,10 @@ public class SC_text_highscore : MonoBehaviour
         _timer += Time.deltaTime*_step;
 
         if (_timer < 0.0f || _timer > 1.0f)
+        {
             _step *= -1.0f;
+            _timer = Mathf.Clamp01(_timer);
+        }
 
         _col.a = _timer;
 

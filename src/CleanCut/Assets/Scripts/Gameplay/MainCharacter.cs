@@ -322,6 +322,10 @@ public class MainCharacter : Character
 
     void ResetSpeedEffect()
     {
+        if (currentFovCoroutine != null)
+        {
+            StopCoroutine(currentFovCoroutine);
+        }
         swappingFOV = true;
         currentFovCoroutine = StartCoroutine(LerpFOVvalue(Camera.main.fieldOfView, defaultFov, transitionDuration));
     }
@@ -597,7 +601,7 @@ public class MainCharacter : Character
         else
         {
             yield return new WaitForSeconds(f_timer_bounce_swing + 0.2f  - Time.timeSinceLevelLoad);
-            if (DoAction == DoActionFly)
+            if (DoAction == DoActionFly && NearestGrip != null)
             {
                 SetModeSwing(NearestGrip, IsPlayerGoingClockWise(NearestGrip));
             }
